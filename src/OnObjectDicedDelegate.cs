@@ -1,0 +1,6 @@
+using UnityEngine;
+
+/// <summary>
+/// Receives the object and its total slice count.
+/// </summary>
+public delegate void OnObjectDicedDelegate(SliceableObject f, int totalSlices);

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+/// <summary>
+/// Raised with the sprite being returned.
+/// </summary>
+public delegate void SpriteReleasedDeletate(SpriteData sprite);

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+/// <summary>
+/// Raised when a tween completes.
+/// </summary>
+public delegate void TweenFinishedEventDelegate();
