@@ -1,5 +1,5 @@
 using System;
-using Game;
+using static Game;
 
 /// <summary>
 /// Forwards every touch to all children in the order they were added, and disposes them all

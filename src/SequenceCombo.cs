@@ -35,7 +35,7 @@ public class SequenceCombo
 	public void Update(float dt)
 	{
 		// Untimed sequences never expire, and the timer only runs once the sequence has started.
-		if (this.TimeMode != SequenceComboTimeMode.DoNotTimeSequence && this.currentCount > 0)
+		if (this.TimeMode != SequenceComboTimeMode.NoTimeRequirement && this.currentCount > 0)
 		{
 			this.currentTimeElapsed += dt;
 			if (this.currentTimeElapsed > this.TimeRequired)

@@ -1,10 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
 	
-public delegate void OnObjectSlicedDelegate(SliceableObject obj);
-public delegate void OnObjectSlicedChildDelegate(SliceableObject obj, SliceableObject origin);
-public delegate void OnObjectDicedDelegate(SliceableObject obj, int count);
-public delegate void OnObjectRetiredCompleteDelegate(SliceableObject obj);
 
 /// <summary>
 /// The slicable object.

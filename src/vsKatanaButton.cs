@@ -248,6 +248,14 @@ public sealed class VSKatanaButton : InterfaceComponent, ISprite
 		}
 	}
 
+	internal override void Dispose()
+	{
+		this.scabbardSprite.Dispose();
+		this.bladeSprite.Dispose();
+		this.shimmerSprite.Dispose();
+		this.textSprite.Dispose();
+	}
+
 	internal override void OnTouchEnded(Game.VSTouch t)
 	{
 		// Only a release inside the blade bounds fires the event; the text and scabbard areas do
