@@ -130,6 +130,10 @@ public static partial class Easing
         t--;
         return c / 2 * (-Mathf.Pow(2, -10 * t) + 2) + b;
 	}
+	public static float EaseInOutBounce (float b, float c, float t) {
+		if (t < 0.5f) return EaseInBounce(0, c, t * 2) * 0.5f + b;
+		return EaseOutBounce(0, c, t * 2 - 1) * 0.5f + c * 0.5f + b;
+	}
 	public static float EaseInBounce (float b, float c, float t) {
         // Mirrors EaseOutBounce in time; as written it adds c, giving start+change at 0 and start
         // at 1 for a normal call.
