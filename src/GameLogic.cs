@@ -264,6 +264,8 @@ public class GameLogic
 		PersistantStats.LargestDiceCombo = Mathf.Max(PersistantStats.LargestDiceCombo, strokeDiced);
 		int cuts = strokeCuts;
 		strokeCuts = strokeDiced = 0;
+		if (cuts > 0)
+			Debug.Log("Game: stroke cut " + cuts + ", score " + Game.Instance.Score);
 		if (cuts >= C_COMBO_CUTS)
 		{
 			Game.Instance.AwardPoints(cuts);

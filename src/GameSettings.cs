@@ -18,7 +18,7 @@ public class GameSettings
 	public float SpawnRangeX = 300f;
 	public float MaxSideSpeed = 100f;
 	public float Gravity = -600f;
-	public float SpawnInterval = 1.5f;
+	public float SpawnInterval = 1.0f;
 	public float HazardChance = 0.15f;
 	public int WildPepperTypeID;
 }
