@@ -128,17 +128,20 @@ public class Game : InterfaceBehaviour
 
 	static Game()
 	{
-		openFeint.userLoggedInEvent += delegate
-		{
-			PersistantStats.LoadPlayerData();
-			Achievement.LoadPlayerData();
-		};
 		IABAndroidManager.billingSupportedEvent += delegate { Constants.BillingSupported = true; };
+	}
+
+	private static void OnSignedIn(string playerId)
+	{
+		PersistantStats.LoadPlayerData();
+		Achievement.LoadPlayerData();
 	}
 
 	private void Start()
 	{
 		instance = this;
+		openFeint.userLoggedInEvent -= OnSignedIn;
+		openFeint.userLoggedInEvent += OnSignedIn;
 		PersistantStats.LoadPlayerData();
 		Achievement.LoadPlayerData();
 		GameTweener = new SpriteTweener(100);
