@@ -611,6 +611,7 @@ public class StringInfo : ISprite
         {
             for (int i = 0; i < m_lines.Length; i++)
             {
+                if (m_lines[i] == null) continue;
                 for (int j = 0; j < m_lines[i].Length; j++)
                 {
                     if (m_lines[i][j] != null)
