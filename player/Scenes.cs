@@ -74,6 +74,7 @@ public static class Scenes
 		ImageMapManager maps = new GameObject("Image Maps").AddComponent<ImageMapManager>();
 		maps.DataServerURL = contentUrl;
 		maps.DataFileName = "maps";
+		maps.OnImageMapsDownloaded += delegate { Debug.Log("[image maps] arrived: " + string.Join(", ", Array.ConvertAll(maps.imageMaps, m => m.Name))); };
 
 		new GameObject("FPS").AddComponent<FPSCounter>();
 	}

@@ -121,7 +121,7 @@ namespace ContentServer
 			return Convert.ToHexString(SHA256.HashData(content)).ToLowerInvariant();
 		}
 
-		// The response body: "true, hash, content" when the client's hash differs, else just "false".
+		// The response body: "true, hash, content" when the client's hash differs, else "false, hash".
 		public static byte[] Answer(byte[] content, string clientHash)
 		{
 			string hash = Hash(content);
@@ -129,14 +129,10 @@ namespace ContentServer
 			{
 				using (BinaryWriter bw = new BinaryWriter(ms))
 				{
-					if (clientHash == hash)
-						bw.Write(false);
-					else
-					{
-						bw.Write(true);
-						bw.Write(hash);
+					bw.Write(clientHash != hash);
+					bw.Write(hash);
+					if (clientHash != hash)
 						bw.Write(content);
-					}
 				}
 				return ms.ToArray();
 			}

@@ -77,8 +77,8 @@ namespace ContentServer
 			context.Response.ContentType = "application/octet-stream";
 			context.Response.ContentLength64 = body.Length;
 			context.Response.OutputStream.Write(body, 0, body.Length);
-			Log(body.Length == 1
-				? "[content-server] 200: hash matches, client keeps its cache (1 byte)"
+			Log(body[0] == 0
+				? "[content-server] 200: hash matches, client keeps its cache"
 				: string.Format("[content-server] 200: new content, hash {0}, {1} bytes", ContentDescription.Hash(content), body.Length));
 		}
 
