@@ -118,6 +118,7 @@ public class Game : InterfaceBehaviour
 	private SliceableObject[] pool;
 	private SliceableObject[] candidates;
 	private StringInfo announcement;
+	private SpriteTweenReference announcementTween = new SpriteTweenReference();
 	private bool isPaused;
 
 	public SpriteTweener InterfaceTweener { get { return Animate; } }
@@ -226,6 +227,7 @@ public class Game : InterfaceBehaviour
 		ActiveLogic.Begin();
 		isPaused = false;
 		Interface.UpdateScore(Score);
+		Interface.UpdateDiceCount(0);
 		Interface.UpdateBestScore(ActiveLogic.HighScore);
 		if (ActiveLogic.ShowLives)
 			Interface.UpdateLifeIndicators(ActiveLogic.LivesRemaining);
@@ -294,13 +296,14 @@ public class Game : InterfaceBehaviour
 		announcement.Color = color;
 		announcement.Visible = true;
 		Debug.Log("Game: announced \"" + text + "\"");
+		announcementTween.Stop();
 		GameTweener.Scale(announcement, 1.25f, 1f, 1.5f, Easing.Mode.EaseOutQuad, delegate
 		{
 			announcement.Text = string.Empty;
 			announcement.Visible = false;
 			if (onFinished != null)
 				onFinished();
-		});
+		}, announcementTween);
 	}
 
 	/// <summary>

@@ -223,7 +223,8 @@ public class GameLogic
 		objectsDiced++;
 		strokeDiced++;
 		PersistantStats.AddObjectFullyDiced(obj.TypeID, 1);
-		Game.Instance.AwardPoints(slices);
+		if (Mode != Game.GameMode.Sort || obj.TypeID != passTypeID)
+			Game.Instance.AwardPoints(slices);
 
 		diceChain++;
 		longestDiceChain = Mathf.Max(longestDiceChain, diceChain);
@@ -284,8 +285,8 @@ public class GameLogic
 
 	#region Match
 	/// <summary>
-	/// Three peppers of one colour in a row are a match, the wild pepper standing for any colour;
-	/// a pepper of another colour ends the combo chain.
+	/// The last three peppers cut are a match when they share a colour, the wild pepper standing
+	/// for any colour; a pepper of another colour ends the combo chain.
 	/// </summary>
 	private void HandlePepper(int typeID)
 	{
@@ -300,10 +301,10 @@ public class GameLogic
 		}
 
 		peppers.RecordEvent(typeID);
-		pepperCount++;
-		if (pepperCount == C_MATCH_SIZE)
+		if (pepperCount < C_MATCH_SIZE - 1)
+			pepperCount++;
+		else
 		{
-			pepperCount = 0;
 			comboChain++;
 			Game.Instance.Interface.UpdateComboChainCount(comboChain);
 			Game.Instance.AwardPoints(C_MATCH_POINTS * comboChain);
