@@ -125,8 +125,6 @@ public class Game : InterfaceBehaviour
 
 	public bool IsPlaying { get { return ActiveLogic != null && ActiveLogic.IsRunning && !isPaused; } }
 
-	public SliceableObject[] Pool { get { return pool; } }
-
 	static Game()
 	{
 		IABAndroidManager.billingSupportedEvent += delegate { Constants.BillingSupported = true; };

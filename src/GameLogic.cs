@@ -79,7 +79,6 @@ public class GameLogic
 	public bool IsRunning { get { return running; } }
 	public int LivesRemaining { get { return livesRemaining; } }
 	public float TimeLeft { get { return timeLeft; } }
-	public int PassTypeID { get { return passTypeID; } }
 
 	/// <summary>
 	/// Kept per mode and per signed-in player.

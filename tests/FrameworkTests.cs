@@ -256,7 +256,7 @@ public class FrameworkTests
 		SplatterStack splatter = new SplatterStack();
 		Stack(splatter.Push, splatter.Pop, i => splatter[i], () => splatter.Count, splatter.Clear, i => splatters[i]);
 		SliceableObjectStack objects = new SliceableObjectStack();
-		Stack(objects.Push, objects.Pop, i => objects[i], () => objects.Count, objects.Clear, i => game.Pool[i]);
+		Stack(objects.Push, objects.Pop, i => objects[i], () => objects.Count, objects.Clear, i => Play.Pool[i]);
 		InterfaceComponent[] components = Enumerable.Range(0, 11).Select(i => new InterfaceCollection()).ToArray();
 		InterfaceComponentList list = new InterfaceComponentList();
 		Stack(list.Push, list.Pop, i => list[i], () => list.Count, list.Clear, i => components[i]);

@@ -36,8 +36,8 @@ public class ModeTests
 		Game game = Play.Start();
 		SignIn();
 		Play.StartMode(Game.GameMode.Chaos);
-		Until(() => game.Pool.Any(o => o.IsActive));
-		List<SliceableObject> three = game.Pool.Where(o => o.IsActive).OrderBy(o => o.Position.x).ToList();
+		Until(() => Play.Pool.Any(o => o.IsActive));
+		List<SliceableObject> three = Play.Pool.Where(o => o.IsActive).OrderBy(o => o.Position.x).ToList();
 		Assert.Equal(3, three.Count);
 
 		Until(() => Play.Indexed().Count == 3);
@@ -148,7 +148,7 @@ public class ModeTests
 		Game game = Play.Start();
 		SignIn();
 		Play.StartMode(Game.GameMode.Sort);
-		int pass = game.ActiveLogic.PassTypeID;
+		int pass = PassType;
 		Assert.True(Play.Logged("announced \"Let the " + new[] { "Carrot", "Tomato", "Eggplant" }[Array.IndexOf(Veggies, pass)] + " pass\""));
 
 		List<int> dropped = Watch(15f, null, o => o.TypeID != pass);
@@ -208,7 +208,7 @@ public class ModeTests
 	{
 		Game game = Play.Start();
 		Play.StartMode(Game.GameMode.Sort);
-		SliceableObject veggie = Play.WaitForObject(o => o.TypeID == game.ActiveLogic.PassTypeID && Alone(o));
+		SliceableObject veggie = Play.WaitForObject(o => o.TypeID == PassType && Alone(o));
 		int score = game.Score, lives = game.ActiveLogic.LivesRemaining;
 		Play.Cut(veggie);
 		Assert.Equal(lives - 1, game.ActiveLogic.LivesRemaining);
@@ -253,7 +253,7 @@ public class ModeTests
 		Play.StartMode(Game.GameMode.Sort);
 		game.AwardPoints(Constants.SortMasterScore - 1);
 		Assert.False(Play.Logged("unlockAchievement " + Achievement.SortMaster.ID + " "));
-		Play.Cut(Play.WaitForObject(o => o.TypeID != game.ActiveLogic.PassTypeID && Alone(o)));
+		Play.Cut(Play.WaitForObject(o => o.TypeID != PassType && Alone(o)));
 		Assert.True(Play.Logged("unlockAchievement " + Achievement.SortMaster.ID + " "));
 	}
 
@@ -265,9 +265,11 @@ public class ModeTests
 	}
 
 	/// <summary>No other active object near enough for a stroke through this one to touch it.</summary>
+	private static int PassType { get { return (int)Play.Field(Game.Instance.ActiveLogic, "passTypeID"); } }
+
 	private static bool Alone(SliceableObject obj)
 	{
-		return Game.Instance.Pool.All(o => o == obj || !o.IsActive || Vector2.Distance(o.Position, obj.Position) > 200f);
+		return Play.Pool.All(o => o == obj || !o.IsActive || Vector2.Distance(o.Position, obj.Position) > 200f);
 	}
 
 	/// <summary>Waits for a whole object of the type away from the others and cuts it.</summary>
@@ -309,7 +311,7 @@ public class ModeTests
 				Play.Cut(target);
 			else
 				EngineHost.Frame();
-			foreach (SliceableObject o in Game.Instance.Pool)
+			foreach (SliceableObject o in Play.Pool)
 			{
 				if (o.IsActive && o.IsWhole)
 				{

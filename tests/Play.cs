@@ -65,6 +65,8 @@ public static class Play
 		return target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(target);
 	}
 
+	public static SliceableObject[] Pool { get { return (SliceableObject[])Field(Game.Instance, "pool"); } }
+
 	public static string Menu { get { return Field(Game.Instance.Interface, "state").ToString(); } }
 
 	public static bool Logged(string text)
@@ -77,7 +79,7 @@ public static class Play
 	{
 		for (float end = EngineHost.Time + seconds; EngineHost.Time < end; EngineHost.Frame())
 		{
-			foreach (SliceableObject o in Game.Instance.Pool)
+			foreach (SliceableObject o in Play.Pool)
 			{
 				if (o.IsActive && o.IsWhole && o.gameObject.layer == Constants.VeggieLayer && o.Position.y > -300f && match(o))
 					return o;

@@ -57,18 +57,14 @@ namespace UnityEngine
         public static void Touch(int fingerId, TouchPhase phase, Vector2 screenPosition) => Runtime.fedTouches[fingerId] = (phase, screenPosition);
         /// <summary>The key reads as down during the next frame.</summary>
         public static void PressKey(KeyCode key) => Runtime.fedKeys.Add(key);
-        public static DeviceOrientation Orientation { get => Input.orientation; set => Input.orientation = value; }
         public static NetworkReachability Reachability { get => Application.reachability; set => Application.reachability = value; }
         /// <summary>Sends OnApplicationPause(paused) to every live, enabled behaviour.</summary>
         public static void ApplicationPause(bool paused) => Runtime.Broadcast("OnApplicationPause", paused);
         public static bool QuitRequested => Application.quitRequested;
         public static float Time => UnityEngine.Time.time;
-        public static int FrameCount => UnityEngine.Time.frameCount;
 
         /// <summary>The live GameObjects or components of a type, in creation order.</summary>
         public static IEnumerable<T> FindAll<T>() where T : Object => Runtime.LiveObjects(typeof(T)).Cast<T>();
-        /// <summary>Names a user layer as the project settings would (LayerMask.LayerToName).</summary>
-        public static void SetLayerName(int layer, string name) => LayerMask.names[layer] = name;
     }
 
     /// <summary>The engine's side: every live object, the message loop, deferred destroys and scene loads.</summary>
