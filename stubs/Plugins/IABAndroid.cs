@@ -5,7 +5,6 @@ using UnityEngine;
 public static class IABAndroidManager
 {
 	public static event Action billingSupportedEvent;
-	public static event Action<string> billingNotSupportedEvent;
 	public static event Action<string> purchaseSucceededEvent;
 	public static event Action<string> purchaseFailedEvent;
 	public static event Action<string> purchaseCancelledEvent;

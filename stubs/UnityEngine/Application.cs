@@ -7,7 +7,7 @@ using System.Text.Json;
 
 namespace UnityEngine
 {
-    public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
+    public enum NetworkReachability { NotReachable, ReachableViaLocalAreaNetwork }
 
     public static class Application
     {
@@ -19,7 +19,6 @@ namespace UnityEngine
         public static bool isEditor => false;
         public static string dataPath => AppContext.BaseDirectory.TrimEnd('/', '\\');
         public static string persistentDataPath => dataFolder;
-        public static string loadedLevelName => levelName;
         public static NetworkReachability internetReachability => reachability;
         /// <summary>Loads the named scene at the end of the current frame.</summary>
         public static void LoadLevel(string name) => Runtime.RequestLevel(name);
@@ -103,10 +102,8 @@ namespace UnityEngine
         public static int GetInt(string key, int defaultValue) => values.TryGetValue(key, out var v) && v is int i ? i : defaultValue;
         public static float GetFloat(string key) => GetFloat(key, 0f);
         public static float GetFloat(string key, float defaultValue) => values.TryGetValue(key, out var v) && v is float f ? f : defaultValue;
-        public static string GetString(string key) => GetString(key, "");
         public static string GetString(string key, string defaultValue) => values.TryGetValue(key, out var v) && v is string s ? s : defaultValue;
         public static bool HasKey(string key) => values.ContainsKey(key);
-        public static void DeleteAll() { values.Clear(); Save(); }
     }
 
     public static class Resources

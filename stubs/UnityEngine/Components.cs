@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum CameraClearFlags { Skybox = 1, Color = 2, SolidColor = 2, Depth = 3, Nothing = 4 }
+    public enum CameraClearFlags { Skybox = 1, Depth = 3 }
 
     /// <summary>An orthographic camera filling the screen; maps screen points to world points through its transform.</summary>
     public sealed class Camera : Behaviour
@@ -125,7 +125,6 @@ namespace UnityEngine
         readonly byte[] data;
         public TextAsset(byte[] bytes) { data = bytes ?? new byte[0]; }
         public byte[] bytes => (byte[])data.Clone();
-        public string text => System.Text.Encoding.UTF8.GetString(data);
     }
 
     public sealed class AudioClip : Object
@@ -137,7 +136,7 @@ namespace UnityEngine
             new AudioClip { name = name, samples = lengthSamples, frequency = frequency };
     }
 
-    public enum AudioVelocityUpdateMode { Auto, Fixed, Dynamic }
+    public enum AudioVelocityUpdateMode { Dynamic }
 
     public sealed class AudioListener : Behaviour
     {
@@ -161,14 +160,10 @@ namespace UnityEngine
         public void Stop() { playing = false; position = 0; }
         public void Pause() { if (playing) { position = Elapsed; playing = false; } }
         /// <summary>A fire-and-forget sound: it does not change the source's clip or its playing state.</summary>
-        public void PlayOneShot(AudioClip oneShot) { }
         public void PlayOneShot(AudioClip oneShot, float volumeScale) { }
     }
 
-    public class Collider : Component
-    {
-        public bool enabled = true;
-    }
+    public class Collider : Component { }
 
     public sealed class SphereCollider : Collider
     {

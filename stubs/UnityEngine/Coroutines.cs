@@ -50,8 +50,6 @@ namespace UnityEngine
                 if (ReferenceEquals(c.owner, owner) && (name == null || c.methodName == name)) c.done = true;
         }
 
-        public static void Clear() { foreach (var c in running) c.done = true; running.Clear(); }
-
         /// <summary>Resumes every routine that is ready; routines started during this pass wait for their next frame.</summary>
         public static void Pump()
         {

@@ -1,7 +1,7 @@
 // Engine stand-in: replaces UnityEngine's immediate-mode GUI, Gizmos, ScaleMode and TextAnchor for running the game's scripts outside the engine; calls hold their values and draw nothing.
 namespace UnityEngine
 {
-    public enum ScaleMode { StretchToFill, ScaleAndCrop, ScaleToFit }
+    public enum ScaleMode { ScaleToFit }
 
     public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
 

@@ -57,7 +57,7 @@ namespace UnityEngine
         public static void Touch(int fingerId, TouchPhase phase, Vector2 screenPosition) => Runtime.fedTouches[fingerId] = (phase, screenPosition);
         /// <summary>The key reads as down during the next frame.</summary>
         public static void PressKey(KeyCode key) => Runtime.fedKeys.Add(key);
-        public static NetworkReachability Reachability { get => Application.reachability; set => Application.reachability = value; }
+        public static NetworkReachability Reachability { set => Application.reachability = value; }
         /// <summary>Sends OnApplicationPause(paused) to every live, enabled behaviour.</summary>
         public static void ApplicationPause(bool paused) => Runtime.Broadcast("OnApplicationPause", paused);
         public static bool QuitRequested => Application.quitRequested;

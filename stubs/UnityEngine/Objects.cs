@@ -6,7 +6,7 @@ using System.Reflection;
 
 namespace UnityEngine
 {
-    [Flags] public enum HideFlags { None = 0, HideInHierarchy = 1, HideInInspector = 2, DontSave = 4, NotEditable = 8, HideAndDontSave = 13 }
+    [Flags] public enum HideFlags { HideInHierarchy = 1 }
 
     public class Object
     {
@@ -98,11 +98,8 @@ namespace UnityEngine
         public GameObject gameObject => go;
         public Transform transform => go?.transform;
         public override string name { get => go?.name ?? base.name; set { if (go != null) go.name = value; else base.name = value; } }
-        public Renderer renderer => go.renderer;
         public Camera camera => go.camera;
         public Rigidbody rigidbody => go.rigidbody;
-        public Component GetComponent(Type type) => go.GetComponent(type);
-        public T GetComponent<T>() where T : Component => go.GetComponent<T>();
         public Component GetComponentInChildren(Type type) => go.GetComponentInChildren(type);
         public Component[] GetComponentsInChildren(Type type) => go.GetComponentsInChildren(type);
     }
@@ -154,7 +151,7 @@ namespace UnityEngine
             return t;
         }
 
-        public Vector3 localEulerAngles { get => localRotation.eulerAngles; set => localRotation = Quaternion.Euler(value); }
+        public Vector3 localEulerAngles { set => localRotation = Quaternion.Euler(value); }
         public Vector3 position
         {
             get => parentTransform == null ? localPosition : parentTransform.TransformPoint(localPosition);

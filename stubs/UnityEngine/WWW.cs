@@ -51,7 +51,6 @@ namespace UnityEngine
         public bool isDone => task.IsCompleted;
         public string error => isDone ? failure : null;
         public byte[] bytes => isDone ? body : new byte[0];
-        public string text => System.Text.Encoding.UTF8.GetString(bytes);
         public void Dispose() { if (!isDone) cancel.Cancel(); }
     }
 }
