@@ -85,9 +85,11 @@ public class GameLogic
 	/// </summary>
 	public int HighScore
 	{
-		get { return PlayerPrefs.GetInt(Game.GameCenterID + "highScore" + Mode, 0); }
-		private set { PlayerPrefs.SetInt(Game.GameCenterID + "highScore" + Mode, value); }
+		get { return PlayerPrefs.GetInt(HighScoreKey, 0); }
+		private set { PlayerPrefs.SetInt(HighScoreKey, value); }
 	}
+
+	private string HighScoreKey { get { return Game.GameCenterID + "highScore" + Mode; } }
 
 	private GameSettings Settings { get { return Game.Instance.Settings; } }
 

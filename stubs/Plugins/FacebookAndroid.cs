@@ -13,7 +13,6 @@ public static class FacebookAndroidManager
 public static class FacebookAndroid
 {
 	private static bool signedIn;
-	private static int epoch;
 
 	public static bool isSessionValid()
 	{
@@ -24,10 +23,8 @@ public static class FacebookAndroid
 	public static void showLoginDialog()
 	{
 		Debug.Log("[sharing] showLoginDialog");
-		int e = epoch;
-		PluginCallbacks.After(0f, () =>
+		PluginCallbacks.After(typeof(FacebookAndroid), 0f, () =>
 		{
-			if (e != epoch) return;
 			signedIn = true;
 			Debug.Log("[sharing] signed in");
 			FacebookAndroidManager.RaiseSucceeded();
@@ -48,7 +45,7 @@ public static class FacebookAndroid
 	public static void TestReset()
 	{
 		Debug.Log("[sharing] TestReset");
-		epoch++;
+		PluginCallbacks.Cancel(typeof(FacebookAndroid));
 		signedIn = false;
 	}
 }

@@ -19,15 +19,12 @@ public static class IABAndroidManager
 public static class IABAndroid
 {
 	private static bool initialized, succeedNext;
-	private static int epoch;
 
 	public static void init(string publicKey)
 	{
 		Debug.Log("[billing] init (public key of " + (publicKey ?? "").Length + " characters)");
-		int e = epoch;
-		PluginCallbacks.After(0f, () =>
+		PluginCallbacks.After(typeof(IABAndroid), 0f, () =>
 		{
-			if (e != epoch) return;
 			initialized = true;
 			Debug.Log("[billing] billing supported");
 			IABAndroidManager.RaiseSupported();
@@ -36,19 +33,17 @@ public static class IABAndroid
 
 	public static void purchaseProduct(string productId)
 	{
-		int e = epoch;
 		bool paid = succeedNext;
 		succeedNext = false;
 		if (!initialized)
 		{
 			Debug.Log("[billing] purchaseProduct " + productId + ": billing not initialized");
-			PluginCallbacks.After(0f, () => { if (e == epoch) IABAndroidManager.RaiseFailed("billing not initialized"); });
+			PluginCallbacks.After(typeof(IABAndroid), 0f, () => IABAndroidManager.RaiseFailed("billing not initialized"));
 			return;
 		}
 		Debug.Log("[billing] purchaseProduct " + productId);
-		PluginCallbacks.After(0f, () =>
+		PluginCallbacks.After(typeof(IABAndroid), 0f, () =>
 		{
-			if (e != epoch) return;
 			if (paid)
 			{
 				Debug.Log("[billing] purchase succeeded: " + productId + " (test)");
@@ -73,10 +68,8 @@ public static class IABAndroid
 	public static void TestRefund(string productId)
 	{
 		Debug.Log("[billing] TestRefund " + productId);
-		int e = epoch;
-		PluginCallbacks.After(0f, () =>
+		PluginCallbacks.After(typeof(IABAndroid), 0f, () =>
 		{
-			if (e != epoch) return;
 			Debug.Log("[billing] purchase refunded: " + productId);
 			IABAndroidManager.RaiseRefunded(productId);
 		});
@@ -85,7 +78,7 @@ public static class IABAndroid
 	public static void TestReset()
 	{
 		Debug.Log("[billing] TestReset");
-		epoch++;
+		PluginCallbacks.Cancel(typeof(IABAndroid));
 		initialized = succeedNext = false;
 	}
 }

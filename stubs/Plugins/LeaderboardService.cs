@@ -28,7 +28,7 @@ public class LeaderboardService
 		}
 		Debug.Log("[leaderboards] login");
 		loggingIn = true;
-		PluginCallbacks.After(0f, () =>
+		PluginCallbacks.After(typeof(LeaderboardService), 0f, () =>
 		{
 			loggingIn = false;
 			playerId = LocalPlayerId;

@@ -22,7 +22,6 @@ public static class MobclixAndroid
 
 	private static bool loading, loaded, showing;
 	private static string banner;
-	private static int epoch;
 
 	public static void requestFullScreenAd()
 	{
@@ -33,10 +32,8 @@ public static class MobclixAndroid
 		}
 		Debug.Log("[ads] requestFullScreenAd");
 		loading = true;
-		int e = epoch;
-		PluginCallbacks.After(LoadSeconds, () =>
+		PluginCallbacks.After(typeof(MobclixAndroid), LoadSeconds, () =>
 		{
-			if (e != epoch) return;
 			loading = false;
 			loaded = true;
 			Debug.Log("[ads] full-screen ad loaded");
@@ -52,20 +49,18 @@ public static class MobclixAndroid
 
 	public static void displayFullScreenAd()
 	{
-		int e = epoch;
 		if (!loaded || showing)
 		{
 			string error = showing ? "an ad is already showing" : "no full-screen ad loaded";
 			Debug.Log("[ads] displayFullScreenAd: " + error);
-			PluginCallbacks.After(0f, () => { if (e == epoch) MobclixAndroidManager.RaiseFailed(error); });
+			PluginCallbacks.After(typeof(MobclixAndroid), 0f, () => MobclixAndroidManager.RaiseFailed(error));
 			return;
 		}
 		Debug.Log("[ads] displayFullScreenAd");
 		loaded = false;
 		showing = true;
-		PluginCallbacks.After(ShowSeconds, () =>
+		PluginCallbacks.After(typeof(MobclixAndroid), ShowSeconds, () =>
 		{
-			if (e != epoch) return;
 			showing = false;
 			Debug.Log("[ads] full-screen ad dismissed");
 			MobclixAndroidManager.RaiseDismissed();
@@ -93,7 +88,7 @@ public static class MobclixAndroid
 	public static void TestReset()
 	{
 		Debug.Log("[ads] TestReset");
-		epoch++;
+		PluginCallbacks.Cancel(typeof(MobclixAndroid));
 		loading = loaded = showing = false;
 		banner = null;
 	}
