@@ -281,6 +281,8 @@ public class GameLogic
 			Achievement.MatchMaster.SetProgress(1f);
 		else if (Mode == Game.GameMode.Sort && score >= Constants.SortMasterScore)
 			Achievement.SortMaster.SetProgress(1f);
+		else if (Mode == Game.GameMode.Chaos && score >= Constants.KeepingYourCoolScore)
+			Achievement.KeepingYourCool.SetProgress(1f);
 	}
 	#endregion
 

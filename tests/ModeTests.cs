@@ -239,7 +239,7 @@ public class ModeTests
 	}
 
 	[Fact]
-	public void MatchMasterAndSortMasterAreCompletedAtTheirScoresInTheirModes()
+	public void ScoreAchievementsAreCompletedAtTheirScoresInTheirModes()
 	{
 		Game game = Play.Start();
 		SignIn();
@@ -255,6 +255,13 @@ public class ModeTests
 		Assert.False(Play.Logged("unlockAchievement " + Achievement.SortMaster.ID + " "));
 		Play.Cut(Play.WaitForObject(o => o.TypeID != PassType && Alone(o)));
 		Assert.True(Play.Logged("unlockAchievement " + Achievement.SortMaster.ID + " "));
+
+		Play.Run(Play.PauseButton + "\nwait 1\n" + Play.BottomSword + "\nwait 2");
+		Play.StartMode(Game.GameMode.Chaos);
+		game.AwardPoints(Constants.KeepingYourCoolScore - 1);
+		Assert.False(Play.Logged("unlockAchievement " + Achievement.KeepingYourCool.ID + " "));
+		Play.Cut(Play.WaitForObject(o => o.Class == SliceableObjectClass.Normal && Alone(o)));
+		Assert.True(Play.Logged("unlockAchievement " + Achievement.KeepingYourCool.ID + " "));
 	}
 
 	/// <summary>From the main menu, the bottom sword signs in to the leaderboard service.</summary>
