@@ -134,6 +134,12 @@ public class Game : InterfaceBehaviour
 	{
 		PersistantStats.LoadPlayerData();
 		Achievement.LoadPlayerData();
+		if (PersistantStats.IsFirstRun && PersistantStats.HasLegacyData)
+		{
+			PersistantStats.LoadLegacyData();
+			Achievement.SendLegacyDataToGameCenter();
+			CommitModifiedInformation(true);
+		}
 	}
 
 	private void Start()

@@ -245,6 +245,29 @@ public class MenuTests
 	}
 
 	[Fact]
+	public void SigningInOnTheFirstRunMovesTheLegacyStatsToThePlayerOnce()
+	{
+		// Unprefixed stats saved before per-player keys, and no earlier session.
+		string data = Play.NewDataDir(), signIn = "wait 2\n" + Play.BottomSword + Wait;
+		EngineHost.Reset(data);
+		IndexedCount byType = new IndexedCount();
+		byType.Add(0, 600);
+		PlayerPrefs.SetInt("totalObjectsSliced", 600);
+		PlayerPrefs.SetString("totalObjectsSlicedByType", byType.Serialize());
+		string output = Play.RunPlayer(data, signIn);
+		Assert.Contains("[leaderboards] unlockAchievement " + Achievement.RankInitiate.ID + " for player-1", output);
+		EngineHost.Reset(data);
+		Assert.Equal(600, PlayerPrefs.GetInt("player-1totalObjectsSliced"));
+		Assert.Equal(byType.Serialize(), PlayerPrefs.GetString("player-1totalObjectsSlicedByType", null));
+
+		// A later session migrates nothing again.
+		PlayerPrefs.SetInt("totalObjectsSliced", 700);
+		Assert.Contains("[leaderboards] signed in as player-1", Play.RunPlayer(data, signIn));
+		EngineHost.Reset(data);
+		Assert.Equal(600, PlayerPrefs.GetInt("player-1totalObjectsSliced"));
+	}
+
+	[Fact]
 	public void TheBackKeyLeavesModeSelectThenQuitsOnTheMainMenu()
 	{
 		Play.Start();

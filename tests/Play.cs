@@ -2,6 +2,7 @@
 // drive it with the start's input script, touches and keys.
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Reflection;
 using UnityEngine;
@@ -42,6 +43,22 @@ public static class Play
 		EngineHost.LoadScene("loader");
 		EngineHost.RunSeconds(2f);
 		return Game.Instance;
+	}
+
+	/// <summary>Runs the start (player/) in a process of its own on the data folder, a new session; returns its output.</summary>
+	public static string RunPlayer(string dataDir, string script)
+	{
+		ProcessStartInfo start = new ProcessStartInfo("dotnet") { RedirectStandardInput = true, RedirectStandardOutput = true };
+		foreach (string arg in new[] { Path.Combine(AppContext.BaseDirectory, "Player.dll"), "-", "--data", dataDir, "--content", NoContentServer })
+			start.ArgumentList.Add(arg);
+		using (Process player = Process.Start(start))
+		{
+			player.StandardInput.Write(script);
+			player.StandardInput.Close();
+			string output = player.StandardOutput.ReadToEnd();
+			player.WaitForExit();
+			return output;
+		}
 	}
 
 	public static string NewDataDir()
