@@ -12,9 +12,7 @@ public class ModeTests
 	[Fact]
 	public void SamuraiScoresCutsAndDiceAndEndsWhenThreeVeggiesFall()
 	{
-		Game game = Play.Start();
-		SignIn();
-		Play.StartMode(Game.GameMode.Samurai);
+		Game game = StartSignedIn(Game.GameMode.Samurai);
 		Play.Dice(Play.WaitForObject(o => o.Class == SliceableObjectClass.Normal && Alone(o)));
 		Assert.Equal(1 + 2 + 3, game.Score);
 		Assert.Equal(1, Shown("chainCharacters"));
@@ -33,9 +31,7 @@ public class ModeTests
 	[Fact]
 	public void ChaosLaunchesThreeAtATimeAndAStrokeThroughThreeIsACombo()
 	{
-		Game game = Play.Start();
-		SignIn();
-		Play.StartMode(Game.GameMode.Chaos);
+		Game game = StartSignedIn(Game.GameMode.Chaos);
 		Until(() => Play.Pool.Any(o => o.IsActive));
 		List<SliceableObject> three = Play.Pool.Where(o => o.IsActive).OrderBy(o => o.Position.x).ToList();
 		Assert.Equal(3, three.Count);
@@ -55,9 +51,7 @@ public class ModeTests
 	[Fact]
 	public void HardcoreEndsAtTheFirstVeggieThatFalls()
 	{
-		Game game = Play.Start();
-		SignIn();
-		Play.StartMode(Game.GameMode.Hardcore);
+		Game game = StartSignedIn(Game.GameMode.Hardcore);
 		List<int> dropped = Watch(20f, _ => Play.Menu == "GameOver");
 		Assert.Equal("GameOver", Play.Menu);
 		Assert.Single(dropped, Veggies.Contains);
@@ -68,9 +62,7 @@ public class ModeTests
 	[Fact]
 	public void HarmonyLaunchesOnlyVeggiesAndEndsWhenItsMinuteRunsOut()
 	{
-		Game game = Play.Start();
-		SignIn();
-		Play.StartMode(Game.GameMode.Harmony);
+		Game game = StartSignedIn(Game.GameMode.Harmony);
 		float started = EngineHost.Time - 1f;
 		Assert.InRange(Shown("timerCharacters"), 50, 59);
 		Play.Cut(Play.WaitForObject(o => Alone(o)));
@@ -87,9 +79,7 @@ public class ModeTests
 	[Fact]
 	public void MatchLaunchesPeppersScoresThreeOfAColourWithTheWildOneAndEndsAfterNinetySeconds()
 	{
-		Game game = Play.Start();
-		SignIn();
-		Play.StartMode(Game.GameMode.Match);
+		Game game = StartSignedIn(Game.GameMode.Match);
 		float started = EngineHost.Time - 1f;
 		Assert.InRange(Shown("timerCharacters"), 120, 129);
 		CutType(Scenes.RedPepper);
@@ -116,9 +106,7 @@ public class ModeTests
 	[Fact]
 	public void TrainingCompletesTheSceneSequenceComboNeverEndsAndIsLeftThroughThePauseMenu()
 	{
-		Game game = Play.Start();
-		SignIn();
-		Play.StartMode(Game.GameMode.Training);
+		Game game = StartSignedIn(Game.GameMode.Training);
 		int cuts = 0;
 		for (; cuts < 15 && !Play.Logged("Veggie Medley"); cuts++)
 			CutType(Veggies[cuts % 3]);
@@ -145,9 +133,7 @@ public class ModeTests
 	[Fact]
 	public void SortAnnouncesTheTypeToLetPassScoresTheOthersAndEndsWhenThreeOthersFall()
 	{
-		Game game = Play.Start();
-		SignIn();
-		Play.StartMode(Game.GameMode.Sort);
+		Game game = StartSignedIn(Game.GameMode.Sort);
 		int pass = PassType;
 		Assert.True(Play.Logged("announced \"Let the " + new[] { "Carrot", "Tomato", "Eggplant" }[Array.IndexOf(Veggies, pass)] + " pass\""));
 
@@ -241,27 +227,31 @@ public class ModeTests
 	[Fact]
 	public void ScoreAchievementsAreCompletedAtTheirScoresInTheirModes()
 	{
+		Play.Start();
+		SignIn();
+		CompletedAtScore(Game.GameMode.Match, Constants.MatchMasterScore, Achievement.MatchMaster, o => true);
+		CompletedAtScore(Game.GameMode.Sort, Constants.SortMasterScore, Achievement.SortMaster, o => o.TypeID != PassType);
+		CompletedAtScore(Game.GameMode.Chaos, Constants.KeepingYourCoolScore, Achievement.KeepingYourCool, o => o.Class == SliceableObjectClass.Normal);
+	}
+
+	/// <summary>From the main menu: one point short the achievement is not unlocked, a cut unlocks it; then back to the main menu.</summary>
+	private static void CompletedAtScore(Game.GameMode mode, int score, Achievement achievement, Func<SliceableObject, bool> cuttable)
+	{
+		Play.StartMode(mode);
+		Game.Instance.AwardPoints(score - 1);
+		Assert.False(Play.Logged("unlockAchievement " + achievement.ID + " "));
+		Play.Cut(Play.WaitForObject(o => cuttable(o) && Alone(o)));
+		Assert.True(Play.Logged("unlockAchievement " + achievement.ID + " "));
+		Play.Run(Play.PauseButton + "\nwait 1\n" + Play.BottomSword + "\nwait 2");
+	}
+
+	/// <summary>A fresh start, signed in, then the mode.</summary>
+	private static Game StartSignedIn(Game.GameMode mode)
+	{
 		Game game = Play.Start();
 		SignIn();
-		Play.StartMode(Game.GameMode.Match);
-		game.AwardPoints(Constants.MatchMasterScore - 1);
-		Assert.False(Play.Logged("unlockAchievement " + Achievement.MatchMaster.ID + " "));
-		Play.Cut(Play.WaitForObject(o => Alone(o)));
-		Assert.True(Play.Logged("unlockAchievement " + Achievement.MatchMaster.ID + " "));
-
-		Play.Run(Play.PauseButton + "\nwait 1\n" + Play.BottomSword + "\nwait 2");
-		Play.StartMode(Game.GameMode.Sort);
-		game.AwardPoints(Constants.SortMasterScore - 1);
-		Assert.False(Play.Logged("unlockAchievement " + Achievement.SortMaster.ID + " "));
-		Play.Cut(Play.WaitForObject(o => o.TypeID != PassType && Alone(o)));
-		Assert.True(Play.Logged("unlockAchievement " + Achievement.SortMaster.ID + " "));
-
-		Play.Run(Play.PauseButton + "\nwait 1\n" + Play.BottomSword + "\nwait 2");
-		Play.StartMode(Game.GameMode.Chaos);
-		game.AwardPoints(Constants.KeepingYourCoolScore - 1);
-		Assert.False(Play.Logged("unlockAchievement " + Achievement.KeepingYourCool.ID + " "));
-		Play.Cut(Play.WaitForObject(o => o.Class == SliceableObjectClass.Normal && Alone(o)));
-		Assert.True(Play.Logged("unlockAchievement " + Achievement.KeepingYourCool.ID + " "));
+		Play.StartMode(mode);
+		return game;
 	}
 
 	/// <summary>From the main menu, the bottom sword signs in to the leaderboard service.</summary>
@@ -271,9 +261,9 @@ public class ModeTests
 		Assert.True(Game.openFeint.isUserLoggedIn());
 	}
 
-	/// <summary>No other active object near enough for a stroke through this one to touch it.</summary>
 	private static int PassType { get { return (int)Play.Field(Game.Instance.ActiveLogic, "passTypeID"); } }
 
+	/// <summary>No other active object near enough for a stroke through this one to touch it.</summary>
 	private static bool Alone(SliceableObject obj)
 	{
 		return Play.Pool.All(o => o == obj || !o.IsActive || Vector2.Distance(o.Position, obj.Position) > 200f);
