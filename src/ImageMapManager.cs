@@ -111,24 +111,26 @@ public class ImageMapManager : MonoBehaviour
 						if(r.ReadBoolean())
 						{
 							//we need to download new maps
-							//set the new hash on the filesystem
 							string fileHash = r.ReadString();
-							PlayerPrefs.SetString(C_CACHE_PREF, fileHash);
 							
 							//save this data, since we want it to be our cache file
 							int fileStart = (int)ms.Position;
 							int fileLength = (int)ms.Length - fileStart;
 							
-							// Parsing happens before the cache is written, but the bytes are
-							// written even if validation fails, and the new hash is already stored
-							// in prefs.
+							// Parsing happens before the cache is written; the new hash and the
+							// bytes are kept only when the maps validate.
 							LoadImageMapsFromReader(r);
-							ms.Position = fileStart;
-							
-							string cacheFilePath = System.IO.Path.Combine(GetSaveDirectory(), C_CACHE_FILENAME);
-							using(FileStream fs = new FileStream(cacheFilePath, FileMode.Create, FileAccess.Write))
+							if(didDownloadImageMaps)
 							{
-								fs.Write(r.ReadBytes(fileLength), 0, fileLength);
+								//set the new hash on the filesystem
+								PlayerPrefs.SetString(C_CACHE_PREF, fileHash);
+								ms.Position = fileStart;
+								
+								string cacheFilePath = System.IO.Path.Combine(GetSaveDirectory(), C_CACHE_FILENAME);
+								using(FileStream fs = new FileStream(cacheFilePath, FileMode.Create, FileAccess.Write))
+								{
+									fs.Write(r.ReadBytes(fileLength), 0, fileLength);
+								}
 							}
 						}
 						else
@@ -223,9 +225,11 @@ public class ImageMapManager : MonoBehaviour
 				return;
 			}
 
-			imageMaps = new ImageMapData[mapCount];
-			for(int i = 0; i < imageMaps.Length; i++)
-				imageMaps[i] = ImageMapData.Decode(r);
+			// Decoded into a new array first, so a stream that ends early leaves the current maps.
+			ImageMapData[] maps = new ImageMapData[mapCount];
+			for(int i = 0; i < maps.Length; i++)
+				maps[i] = ImageMapData.Decode(r);
+			imageMaps = maps;
 
 			didDownloadImageMaps = true;
 

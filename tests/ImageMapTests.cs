@@ -84,16 +84,18 @@ public class ImageMapTests : IDisposable
 	}
 
 	[Fact]
-	public void AStreamWithAWrongValidatorOrAnImpossibleCountIsRefusedAndTheMapsStay()
+	public void AStreamWithAWrongValidatorAnImpossibleCountOrCutShortIsRefusedAndTheMapsHashAndCacheStay()
 	{
 		Play.Start(null, Serve());
 		ImageMapData[] maps = ImageMapManager.Instance.imageMaps;
+		string hash = PlayerPrefs.GetString("IMM_CACHE_HASH", ""), cacheFile = Path.Combine(Application.persistentDataPath, "imm_cache.dat");
+		byte[] cache = File.ReadAllBytes(cacheFile);
 		byte[] content = ContentDescription.Encode(ContentDescription.Parse("map D_BAD\narea 0 0 10 10"));
-		byte[] wrongValidator = (byte[])content.Clone(), impossibleCount = (byte[])content.Clone();
+		byte[] wrongValidator = (byte[])content.Clone(), impossibleCount = (byte[])content.Clone(), cutShort = content[..^4];
 		wrongValidator[0] ^= 1;
 		BitConverter.GetBytes(content.Length).CopyTo(impossibleCount, 8);
 
-		foreach (byte[] stream in new[] { wrongValidator, impossibleCount })
+		foreach (byte[] stream in new[] { wrongValidator, impossibleCount, cutShort })
 		{
 			ImageMapManager manager = ImageMapManager.Instance;
 			manager.DataServerURL = Answer(ContentDescription.Answer(stream, ""));
@@ -101,6 +103,8 @@ public class ImageMapTests : IDisposable
 			EngineHost.RunSeconds(0.5f);
 			Assert.Same(maps, manager.imageMaps);
 			Assert.Equal(ImageMapData.ImageMapState.Visible, Map("D_MOTD").State);
+			Assert.Equal(hash, PlayerPrefs.GetString("IMM_CACHE_HASH", ""));
+			Assert.Equal(cache, File.ReadAllBytes(cacheFile));
 		}
 		Assert.Contains(EngineHost.Errors, e => e.Contains("Invalid content file"));
 		Assert.Contains(EngineHost.Errors, e => e.Contains("Invalid image map count"));
