@@ -1617,6 +1617,8 @@ public sealed class VSInterface : InterfaceCollection
 			// When none is ready, a new ad is requested and the panels show at once.
 			if(fullscreenAdLoaded) {
 				MobclixAndroid.displayFullScreenAd();
+				// The shown ad is used up; the flag is set again when the next one loads.
+				fullscreenAdLoaded = false;
 				startNewGame = false;
 			} else {
 				MobclixAndroid.requestFullScreenAd();

@@ -183,6 +183,9 @@ public class MenuTests
 		Assert.False(((InterfaceContainer)Ui("infoPanelContainer")).Visible);
 		Play.Run("wait 2");
 		Assert.True(((InterfaceContainer)Ui("infoPanelContainer")).Visible);
+		// Back and at once to mode select again, before the next ad has loaded: the panels show without one.
+		Play.Run("back\nwait 0.75\n" + Play.TopSword + Wait);
+		Assert.True(((InterfaceContainer)Ui("infoPanelContainer")).Visible);
 		Play.Run(Play.PlayButton + Wait);
 		Assert.Equal("Playing", Play.Menu);
 		Assert.True(Play.Logged("[ads] createBanner"));
