@@ -99,7 +99,10 @@ public abstract class InterfaceBehaviour : MonoBehaviour
 	
     private void HandleTouch(ref Touch touch)
     {
-        // Touches are looked up by finger id, so only ids 0 to 4 have a slot.
+        // Touches are looked up by finger id, so only ids 0 to 4 have a slot; other fingers are
+        // ignored.
+        if (touch.fingerId >= touches.Length)
+            return;
         var vsTouch = touches[touch.fingerId];
 		
         vsTouch.Update(ref touch);

@@ -217,6 +217,14 @@ public class FrameworkTests
 		Tap(new Vector2(850, 125), new Vector2(850, 125));
 		Tap(new Vector2(850, 125), new Vector2(1000, 20));
 		Assert.Equal(1, plainFired);
+		// A sixth finger has no slot and is ignored while the first one presses the button.
+		int errors = EngineHost.Errors.Count;
+		EngineHost.Touch(5, TouchPhase.Began, new Vector2(20, 20));
+		Tap(new Vector2(850, 125), new Vector2(850, 125));
+		EngineHost.Touch(5, TouchPhase.Ended, new Vector2(20, 20));
+		EngineHost.Frame();
+		Assert.Equal(2, plainFired);
+		Assert.Equal(errors, EngineHost.Errors.Count);
 
 		EngineHost.Touch(0, TouchPhase.Began, new Vector2(850, 768 - 225));
 		EngineHost.Frame();
