@@ -409,7 +409,8 @@ public class SpriteData : ISprite {
         // With fps 30 each frame lasts about 0.033 seconds; an fps of zero gives an infinite frame
         // time, so the animation never advances.
         m_time_per_frame = 1.0f / fps;
-        m_frame_index = 0;
+        // Reverse starts at the last frame and counts down to the first.
+        m_frame_index = mod == AnimationModifier.Reverse ? animName.FrameCount - 1 : 0;
         m_frame_time = m_time_per_frame;
         m_animation_modifier = mod;
         m_current_animation = animName;
@@ -459,9 +460,8 @@ public class SpriteData : ISprite {
 		            if (m_frame_index >= m_current_animation.FrameCount)
 		            {
                         // The callback runs at every end of the sequence, including each wrap of a
-                        // looping animation.
-                        if (m_animation_callback != null) m_animation_callback();
-
+                        // looping animation; a non-looping one has stopped first, so the callback
+                        // may play the next animation.
                         if (!m_loop_animation)
                         {
                             if (m_animation_modifier != AnimationModifier.ForwardFreezeLast)
@@ -474,10 +474,12 @@ public class SpriteData : ISprite {
                                 // and size shown until Stop or Play is called.
                                 m_animation_playing = false;
                             }
+                            if (m_animation_callback != null) m_animation_callback();
                             return;
 			            }
                         else
                         {
+                            if (m_animation_callback != null) m_animation_callback();
 				            m_frame_index = 0;
 			            }			
 		            }
@@ -486,14 +488,15 @@ public class SpriteData : ISprite {
 		            m_frame_index--;
 		            if (m_frame_index < 0)
 		            {
-                        if (m_animation_callback != null) m_animation_callback();
 			            if (!m_loop_animation)
 			            {
 				            Stop();
+                            if (m_animation_callback != null) m_animation_callback();
 				            return;
 			            }
 			            else
 			            {
+                            if (m_animation_callback != null) m_animation_callback();
 				            m_frame_index = m_current_animation.FrameCount - 1;
 			            }			
 		            }			

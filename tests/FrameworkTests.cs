@@ -80,6 +80,17 @@ public class FrameworkTests
 		Assert.Equal(origin, sprite.Origin);
 		Assert.Equal(baseFrame, Uvs(sprite));
 
+		// Reverse runs from the last frame to the first; an end callback can play the next animation.
+		sprite.Play(anim, AnimationModifier.Reverse, false, 30f, () => { ends++; sprite.Play(anim); });
+		Assert.Equal(anim.Animation.Skip(8).Take(4), Uvs(sprite));
+		sprite.PumpAnimation(0f);
+		Assert.Equal(anim.Animation.Skip(4).Take(4), Uvs(sprite));
+		sprite.PumpAnimation(0f);
+		sprite.PumpAnimation(0f);
+		Assert.Equal(2, ends);
+		Assert.True(sprite.IsAnimating);
+		Assert.Equal(anim.Animation.Take(4), Uvs(sprite));
+
 		sprite.Play(anim);
 		sprite.Stop();
 		Assert.Equal(baseFrame, Uvs(sprite));
