@@ -334,8 +334,11 @@ public class SpriteTweener
 					Retire(tween);
 					if (tween.FinishEvent != null)
 					{
-						tween.FinishEvent();
+						// Cleared before the call, since the callback may reuse the freed slot
+						// for a new tween with its own callback.
+						TweenFinishedEventDelegate finished = tween.FinishEvent;
 						tween.FinishEvent = null;
+						finished();
 					}
 				}
 			}

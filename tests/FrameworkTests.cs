@@ -175,6 +175,13 @@ public class FrameworkTests
 		Near(new Vector2(150, 25), sprite.Position);
 		Assert.Equal(1, finished);
 
+		// A finish callback that starts a tween in the slot just freed: the new tween's callback fires too.
+		SpriteTweener single = new SpriteTweener(1);
+		single.Custom(0f, 0.1f, () => single.Custom(0f, 0.1f, () => finished++, null, lerp => { }), null, lerp => { });
+		for (int i = 0; i < 4; i++)
+			single.Pump(0.2f);
+		Assert.Equal(2, finished);
+
 		foreach (Easing.Mode mode in Enum.GetValues(typeof(Easing.Mode)))
 		{
 			Assert.True(Math.Abs(Easing.Ease(mode, 2f, 8f, 0f) - 2f) < 0.01f, mode + " does not start at the start");
