@@ -24,6 +24,11 @@ public class StringInfo : ISprite
 
     protected string m_text = string.Empty;
 
+    /// <summary>
+    /// The text as set; m_text also holds the line breaks that wrapping inserted.
+    /// </summary>
+    private string m_unwrapped_text = string.Empty;
+
     private TextAnchor m_anchor;
 
     protected int maxLineWidth;
@@ -60,7 +65,7 @@ public class StringInfo : ISprite
     {
         get
         {
-            return m_text;
+            return m_unwrapped_text;
         }
         set
         {
@@ -70,9 +75,9 @@ public class StringInfo : ISprite
                 value = string.Empty;
             }
             // Re-parsing releases and recreates every sprite, so an unchanged text is skipped.
-            if (!(value == m_text))
+            if (!(value == m_unwrapped_text))
             {
-                m_text = value;
+                m_text = m_unwrapped_text = value;
                 ParseText();
             }
         }
@@ -130,8 +135,10 @@ public class StringInfo : ISprite
         }
         set
         {
-            // Always re-parses, even for the same value, because wrapping depends on it.
+            // Always re-parses, even for the same value, because wrapping depends on it; the
+            // wrapping starts again from the text as set.
             maxLineWidth = value;
+            m_text = m_unwrapped_text;
             ParseText();
         }
     }
@@ -147,6 +154,7 @@ public class StringInfo : ISprite
             if (m_font != value)
             {
                 m_font = value;
+                m_text = m_unwrapped_text;
                 ParseText();
             }
         }
@@ -158,7 +166,7 @@ public class StringInfo : ISprite
     /// </summary>
     public void ChangeFont(string text, int font)
     {
-        m_text = text;
+        m_text = m_unwrapped_text = text;
         m_font = font;
         ParseText();
     }
@@ -694,8 +702,8 @@ public class StringInfo : ISprite
                         continue;
                     }
                     // Replaces the most recent space in m_text with a newline and re-parses from
-                    // scratch; each recursion removes one space, so it ends. Note this rewrites
-                    // Text itself.
+                    // scratch; each recursion removes one space, so it ends. Text keeps the text
+                    // as set.
                     int spaceCount = 0;
                     for (int l = 0; l < m_text.Length; l++)
                     {

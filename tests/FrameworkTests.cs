@@ -121,7 +121,7 @@ public class FrameworkTests
 		Assert.Equal(new Vector2(26, 32), lines()[1][0].Origin);
 
 		text.MaxLineWidth = 60;
-		Assert.Equal("AB\nCD\nE", text.Text);
+		Assert.Equal("AB CD\nE", text.Text);
 		Assert.Equal(new[] { 2, 2, 1 }, lines().Select(l => l.Length));
 
 		int free = FreeSprites(fonts);
@@ -131,6 +131,8 @@ public class FrameworkTests
 		text.Visible = true;
 		Assert.Equal(3, lines().Length);
 		Assert.Equal(free, FreeSprites(fonts));
+		text.MaxLineWidth = 0;
+		Assert.Equal(new[] { 5, 1 }, lines().Select(l => l.Length));
 	}
 
 	[Fact]
