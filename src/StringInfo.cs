@@ -92,8 +92,11 @@ public class StringInfo : ISprite
         set
         {
             m_space_size = value;
-            // Only re-aligns; the stored measurement is not redone, so line sizes still reflect
-            // the old space size until the next parse.
+            // Re-measures and re-aligns; the sprites and the wrapping stay until the next parse.
+            if (m_lines != null)
+            {
+                m_caption_size = MeasureCaption();
+            }
             AlignCharacters();
         }
     }
@@ -107,6 +110,10 @@ public class StringInfo : ISprite
         set
         {
             m_char_spacing = value;
+            if (m_lines != null)
+            {
+                m_caption_size = MeasureCaption();
+            }
             AlignCharacters();
         }
     }

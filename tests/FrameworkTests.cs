@@ -119,6 +119,11 @@ public class FrameworkTests
 		text.Anchor = TextAnchor.LowerRight;
 		Assert.Equal(new Vector2(109, 64), lines()[0][0].Origin);
 		Assert.Equal(new Vector2(26, 32), lines()[1][0].Origin);
+		// A wider space and wider and taller spacing move the anchored glyphs by the new sizes.
+		text.SpaceSize = 10;
+		Assert.Equal(new Vector2(114, 64), lines()[0][0].Origin);
+		text.Spacing = new Vector2(4, 8);
+		Assert.Equal(new Vector2(122, 80), lines()[0][0].Origin);
 
 		text.MaxLineWidth = 60;
 		Assert.Equal("AB CD\nE", text.Text);
