@@ -246,6 +246,8 @@ public sealed class VSKatanaButton : InterfaceComponent, ISprite
 			this.textSprite.Size = new Vector2(this.textSprite.Size.x * Constants.buttonScaleX, this.textSprite.Size.y * Constants.buttonScaleY);
 			this.textResized = true;
 		}
+		// The text is right-aligned by its width, so it is placed again for the new width.
+		this.UpdatePosition();
 	}
 
 	internal override void Dispose()

@@ -265,6 +265,13 @@ public class FrameworkTests
 		Assert.True(toggle.IsToggled);
 		Assert.Equal(true, toggled);
 		Assert.Equal(states.Animation.Skip(4).Take(4), Uvs(toggleSprite));
+
+		// A sword placed before its label is set: the label ends 10 left of the blade.
+		VSKatanaButton sword = new VSKatanaButton(sprites, game.GameTweener);
+		sword.Position = new Vector2(355, 0);
+		sword.ChangeTextSprite(new Rect(521, 181, 131, 20));
+		SpriteData label = (SpriteData)Play.Field(sword, "textSprite");
+		Assert.Equal(((SpriteData)Play.Field(sword, "bladeSprite")).Position.x - 10, label.Position.x + label.Size.x, 3);
 	}
 
 	[Fact]
