@@ -191,11 +191,15 @@ internal class Audio2D : MonoBehaviour
 	}
 	
 	/// <summary>
-	/// Resumes the music.
+	/// Resumes the music. Both Audio2D components resume it after a pause, and a second Play
+	/// would restart it.
 	/// </summary>
 	public static void ResumeMusic()
 	{
+		if(!musicChannel.isPlaying)
+		{
 			musicChannel.Play();
+		}
 	}
 	
 	/// <summary>
@@ -286,9 +290,9 @@ internal class Audio2D : MonoBehaviour
 			// A source stopped elsewhere ends the loop early and is then stopped or paused anyway.
 			if(!source.isPlaying)
 				break;
-			// The elapsed time is total since start, not per frame, so the reduction grows each
-			// frame and the fade ends sooner than the given duration.
+			// Each step takes off the time since the previous step at the fade's rate.
 			source.volume = Mathf.Max(0, source.volume - (Time.realtimeSinceStartup - realTimeStarted) * duration);
+			realTimeStarted = Time.realtimeSinceStartup;
 			yield return 0;
 		}
 		
@@ -325,6 +329,7 @@ internal class Audio2D : MonoBehaviour
 			if(!source.isPlaying)
 				break;
 			source.volume = Mathf.Max(0, source.volume - (Time.realtimeSinceStartup - realTimeStarted) * duration);
+			realTimeStarted = Time.realtimeSinceStartup;
 			yield return 0;
 		}
 		
@@ -366,6 +371,7 @@ internal class Audio2D : MonoBehaviour
 			if(!source.isPlaying)
 				break;
 			source.volume = Mathf.Min(desiredVolume, source.volume + (Time.realtimeSinceStartup - realTimeStarted) * duration);
+			realTimeStarted = Time.realtimeSinceStartup;
 			yield return 0;
 		}
 	}
