@@ -22,7 +22,7 @@ public class InterfaceButton:InterfaceComponent, ISprite
 	
 	#region ISprite implementation
 	
-	public string Text { get { return buttonText.Text; } set { buttonText.Text = value; } }
+	public string Text { get { return buttonText != null ? buttonText.Text : string.Empty; } set { if(buttonText != null){ buttonText.Text = value;} } }
 	
 	public Vector2 StringOffset
 	{
