@@ -12,7 +12,7 @@ public class MenuTests
 
 	static object Ui(string name) { return Play.Field(Game.Instance.Interface, name); }
 
-	/// <summary>A message as shown, its lines (wrapped to the panel) joined by spaces.</summary>
+	/// <summary>A message as set, its lines joined by spaces.</summary>
 	static string Shown(string name) { return ((StringInfo)Ui(name)).Text.Replace('\n', ' '); }
 
 	static int LogCount(string text) { lock (Play.Log) return Play.Log.Count(l => l.Contains(text)); }
