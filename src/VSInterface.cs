@@ -543,8 +543,9 @@ public sealed class VSInterface : InterfaceCollection
 		// For example, 75.4 seconds rounds up to 76, giving minute 1 and sec 16, and 119.5 gives
 		// 2:00. The minute is shown as a single digit, so the time left must stay below 600
 		// seconds or the index leaves the ten-entry row.
-		int minute = Mathf.CeilToInt(timeLeft) / 60;
-		int sec = Mathf.CeilToInt(timeLeft) % 60;
+		int secondsLeft = Mathf.CeilToInt(timeLeft);
+		int minute = secondsLeft / 60;
+		int sec = secondsLeft % 60;
 		
 		// The colon is placed first because its position is the anchor for all three timer digits.
 		colon.Position = C_TIMER_POSITION + Vector2.right * 31.3f - Vector2.up * 49.1f;
