@@ -1,4 +1,4 @@
-// Issue 4, the menus and the services behind them: pause and resume, game over, the music and sound toggles, help, the remove-ads purchase, ads, leaderboards, lifetime stats and achievements, the back key, no connection, FPSCounter and LayerCamera.
+// The menus and the services behind them: pause and resume, game over, the music and sound toggles, help, the remove-ads purchase, ads, leaderboards, lifetime stats and achievements, the back key, no connection, FPSCounter and LayerCamera.
 using System.Linq;
 using UnityEngine;
 using Xunit;

@@ -1,4 +1,4 @@
-// The seven game modes played from mode select by their rules (issue 3): what each launches, its lives or timer, what costs a life, how it scores and ends, its leaderboard and records.
+// The seven game modes played from mode select by their rules: what each launches, its lives or timer, what costs a life, how it scores and ends, its leaderboard and records.
 using System;
 using System.Collections.Generic;
 using System.Linq;
