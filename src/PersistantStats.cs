@@ -371,12 +371,12 @@ public static class PersistantStats
 		if (all || PersistantStats.largestDiceChainDirty)
 		{
 			// The numbers are leaderboard ids passed as strings.
-			Game.ReportScore(PersistantStats.largestDiceChain, 387363.ToString());
+			Game.ReportScore(PersistantStats.largestDiceChain, Constants.LeaderboardLongestDiceChain.ToString());
 			PersistantStats.largestDiceChainDirty = false;
 		}
 		if (all || PersistantStats.totalObjectsFullyDicedDirty)
 		{
-			Game.ReportScore(PersistantStats.totalObjectsFullyDiced, 387373.ToString());
+			Game.ReportScore(PersistantStats.totalObjectsFullyDiced, Constants.LeaderboardTotalDiced.ToString());
 			PersistantStats.totalObjectsFullyDicedDirty = false;
 		}
 	}
