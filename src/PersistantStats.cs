@@ -233,9 +233,9 @@ public static class PersistantStats
 
 	public static void AddObjectPartiallyDiced(int objectType, int amount)
 	{
-		int oldObjectsSliced = PersistantStats.totalObjectsPartiallyDiced;
+		int oldObjectsDiced = PersistantStats.totalObjectsPartiallyDiced;
 		PersistantStats.totalObjectsPartiallyDiced += amount;
-		PersistantStats.ObjectsPartiallyDicedChanged(oldObjectsSliced);
+		PersistantStats.ObjectsPartiallyDicedChanged(oldObjectsDiced);
 		PersistantStats.totalObjectsPartiallyDicedByType.Add(objectType, amount);
 	}
 
