@@ -215,19 +215,19 @@ public static class PersistantStats
 		{
 			// Progress is a fraction; 250 slices gives 0.5 toward the 500 goal and can exceed 1 in
 			// the call that crosses it.
-			Achievement.RankInitiate.SetProgress((float)PersistantStats.totalObjectsSliced / 500f);
+			Achievement.RankInitiate.SetProgress(PersistantStats.totalObjectsSliced / 500f);
 		}
 		if (oldObjectsSliced < 2500)
 		{
-			Achievement.RankJourneyman.SetProgress((float)PersistantStats.totalObjectsSliced / 2500f);
+			Achievement.RankJourneyman.SetProgress(PersistantStats.totalObjectsSliced / 2500f);
 		}
 		if (oldObjectsSliced < 10000)
 		{
-			Achievement.RankAssassin.SetProgress((float)PersistantStats.totalObjectsSliced / 10000f);
+			Achievement.RankAssassin.SetProgress(PersistantStats.totalObjectsSliced / 10000f);
 		}
 		if (oldObjectsSliced < 50000)
 		{
-			Achievement.RankShogun.SetProgress((float)PersistantStats.totalObjectsSliced / 50000f);
+			Achievement.RankShogun.SetProgress(PersistantStats.totalObjectsSliced / 50000f);
 		}
 	}
 
@@ -243,19 +243,19 @@ public static class PersistantStats
 	{
 		if (oldObjectsDiced < 500)
 		{
-			Achievement.Cook.SetProgress((float)PersistantStats.totalObjectsPartiallyDiced / 500f);
+			Achievement.Cook.SetProgress(PersistantStats.totalObjectsPartiallyDiced / 500f);
 		}
 		if (oldObjectsDiced < 2500)
 		{
-			Achievement.Chef.SetProgress((float)PersistantStats.totalObjectsPartiallyDiced / 2500f);
+			Achievement.Chef.SetProgress(PersistantStats.totalObjectsPartiallyDiced / 2500f);
 		}
 		if (oldObjectsDiced < 10000)
 		{
-			Achievement.Artist.SetProgress((float)PersistantStats.totalObjectsPartiallyDiced / 10000f);
+			Achievement.Artist.SetProgress(PersistantStats.totalObjectsPartiallyDiced / 10000f);
 		}
 		if (oldObjectsDiced < 50000)
 		{
-			Achievement.JuliaChild.SetProgress((float)PersistantStats.totalObjectsPartiallyDiced / 50000f);
+			Achievement.JuliaChild.SetProgress(PersistantStats.totalObjectsPartiallyDiced / 50000f);
 		}
 	}
 
