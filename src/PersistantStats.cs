@@ -130,7 +130,7 @@ public static class PersistantStats
 		}
 	}
 
-	public static IndexedCount TotalObjectsFullDicedByType
+	public static IndexedCount TotalObjectsFullyDicedByType
 	{
 		get
 		{
