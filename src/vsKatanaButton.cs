@@ -226,14 +226,14 @@ public sealed class VSKatanaButton : InterfaceComponent, ISprite
 
 	private void UpdatePosition()
 	{
-		Vector2 vector = this.position - this.origin;
-		this.scabbardSprite.Position = vector;
-		this.bladeSprite.Position = vector;
+		Vector2 spritePosition = this.position - this.origin;
+		this.scabbardSprite.Position = spritePosition;
+		this.bladeSprite.Position = spritePosition;
 		// The text sits 10 pixels left of the blade and 10 pixels up, right-aligned to that point
 		// by subtracting its width.
-		vector.x -= 10f;
-		this.textSprite.Position = vector - Vector2.right * this.textSprite.Size.x - Vector2.up * 10f;
-		this.shimmerSprite.Position = vector;
+		spritePosition.x -= 10f;
+		this.textSprite.Position = spritePosition - Vector2.right * this.textSprite.Size.x - Vector2.up * 10f;
+		this.shimmerSprite.Position = spritePosition;
 	}
 
 	public void ChangeTextSprite(Rect r)
