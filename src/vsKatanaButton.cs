@@ -197,7 +197,7 @@ public sealed class VSKatanaButton : InterfaceComponent, ISprite
 			this.shimmerSprite.Visible = true;
 			// Slides the scabbard origin right by the text width plus the 10-pixel padding, so it
 			// uncovers exactly the text; with text 120 wide the origin moves from 493 to 623.
-			this.tweener.Origin(this.scabbardSprite, new Vector2(493f, 58f), new Vector2(493f + this.textSprite.Size.x + 10f, 58f), delay, 0.15f, Easing.Mode.EaseOutQuad, null, this.tween);
+			this.tweener.Origin(this.scabbardSprite, new Vector2(493f, 58f), new Vector2(493f + this.textSprite.Size.x + C_PADDING, 58f), delay, 0.15f, Easing.Mode.EaseOutQuad, null, this.tween);
 			// The shimmer fades in 0.1 s after the slide starts, in the 0.15 s slide window.
 			this.tweener.Color(this.shimmerSprite, ColorHelper.TransparentWhite, Color.white, 0.1f + delay, 0.1f, Easing.Mode.None, null, this.tween);
 			this.isOpen = true;
@@ -231,7 +231,7 @@ public sealed class VSKatanaButton : InterfaceComponent, ISprite
 		this.bladeSprite.Position = spritePosition;
 		// The text sits 10 pixels left of the blade and 10 pixels up, right-aligned to that point
 		// by subtracting its width.
-		spritePosition.x -= 10f;
+		spritePosition.x -= C_PADDING;
 		this.textSprite.Position = spritePosition - Vector2.right * this.textSprite.Size.x - Vector2.up * 10f;
 		this.shimmerSprite.Position = spritePosition;
 	}
