@@ -390,11 +390,11 @@ public class ImageMapManager : MonoBehaviour
 		return handled;
 	}
 
-	private void HandleFCommand(ImageMapData md, string arg_string)
+	private void HandleFCommand(ImageMapData md, string instructions)
 	{
 		// Commands are upper-cased as a whole, so the map names and command names in OPEN and CMD
 		// are compared in upper case and must be registered that way.
-		string[] args = arg_string.ToUpper().Split(new char[] { ' ' });
+		string[] args = instructions.ToUpper().Split(new char[] { ' ' });
 		if(args[0] == "CLOSE")
 			Hide(md.Name);
 		else if(args[0] == "OPEN")
