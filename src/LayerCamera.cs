@@ -24,7 +24,7 @@ public class LayerCamera : MonoBehaviour
 		int layer = base.gameObject.layer;
 		Camera camera = base.camera;
 		camera.cullingMask = 1 << layer;
-		camera.depth = (float)layer;
+		camera.depth = layer;
 		base.name = string.Format("{0} - {1}", layer, LayerMask.LayerToName(layer));
 	}
 }
