@@ -17,6 +17,6 @@ public static class ScreenHelper
 	static ScreenHelper()
 	{
 		// Read once on first access; later resolution or orientation changes are not picked up.
-		ScreenHelper.screenDimensions = new Vector2((float)Screen.width, (float)Screen.height);
+		ScreenHelper.screenDimensions = new Vector2(Screen.width, Screen.height);
 	}
 }
