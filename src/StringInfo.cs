@@ -704,7 +704,7 @@ public class StringInfo : ISprite
                     lineWidth += (m_lines[j][k].BaseSize.x + m_char_spacing.x) * scale.x;
                     // Wraps only after a space has been seen on this line; a single overlong word
                     // stays on one line.
-                    if (!(lineWidth > (float)maxLineWidth) || !hasSpace)
+                    if (!(lineWidth > maxLineWidth) || !hasSpace)
                     {
                         continue;
                     }
