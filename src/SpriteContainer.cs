@@ -36,8 +36,7 @@ public class SpriteContainer:ISprite
 	{
 	    get 
 		{ 
-			SpriteMountInfo sm = mountedSprites[index] as SpriteMountInfo;
-			return sm;
+			return mountedSprites[index] as SpriteMountInfo;
 		}
 	}
 	
