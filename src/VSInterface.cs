@@ -1940,40 +1940,40 @@ public sealed class VSInterface : InterfaceCollection
 		if(score >= 100000) {
 			// A six-digit score uses fixed steps of 3.0, 2.0, 1.0, 0, -1 and -2, which places the
 			// digits at -102 through +68.
-			scoreCharacters[5][Mathf.FloorToInt((float)(leftOver / 100000))].Position = baseOffset - Vector2.right * spacing * 3.0f;
+			scoreCharacters[5][Mathf.FloorToInt(leftOver / 100000)].Position = baseOffset - Vector2.right * spacing * 3.0f;
 			// Giving a digit its parent's layer makes it render. The culling layer is what keeps
 			// the unused digits hidden.
-			scoreCharacters[5][Mathf.FloorToInt((float)(leftOver / 100000))].gObject.layer = scoreCharacters[5][Mathf.FloorToInt((float)(leftOver / 100000))].gObject.transform.parent.gameObject.layer;
-			leftOver -= Mathf.FloorToInt((float)(leftOver / 100000)) * 100000;
+			scoreCharacters[5][Mathf.FloorToInt(leftOver / 100000)].gObject.layer = scoreCharacters[5][Mathf.FloorToInt(leftOver / 100000)].gObject.transform.parent.gameObject.layer;
+			leftOver -= Mathf.FloorToInt(leftOver / 100000) * 100000;
 			digitCount = 6;
 		}
 		
 		if(score >= 10000) {
 			digitCount = Mathf.Max(digitCount, 5);
-			scoreCharacters[4][Mathf.FloorToInt((float)(leftOver / 10000))].Position = baseOffset - Vector2.right * spacing * (maxOffset - (digitCount - 5) * 0.5f);
-			scoreCharacters[4][Mathf.FloorToInt((float)(leftOver / 10000))].gObject.layer = scoreCharacters[4][Mathf.FloorToInt((float)(leftOver / 10000))].gObject.transform.parent.gameObject.layer;
-			leftOver -= Mathf.FloorToInt((float)(leftOver / 10000)) * 10000;
+			scoreCharacters[4][Mathf.FloorToInt(leftOver / 10000)].Position = baseOffset - Vector2.right * spacing * (maxOffset - (digitCount - 5) * 0.5f);
+			scoreCharacters[4][Mathf.FloorToInt(leftOver / 10000)].gObject.layer = scoreCharacters[4][Mathf.FloorToInt(leftOver / 10000)].gObject.transform.parent.gameObject.layer;
+			leftOver -= Mathf.FloorToInt(leftOver / 10000) * 10000;
 		}
 		
 		if(score >= 1000) {
 			digitCount = Mathf.Max(digitCount, 4);
-			scoreCharacters[3][Mathf.FloorToInt((float)(leftOver / 1000))].Position = baseOffset - Vector2.right * spacing * (2.0f - (digitCount - 4) * 0.5f);
-			scoreCharacters[3][Mathf.FloorToInt((float)(leftOver / 1000))].gObject.layer = scoreCharacters[3][Mathf.FloorToInt((float)(leftOver / 1000))].gObject.transform.parent.gameObject.layer;
-			leftOver -= Mathf.FloorToInt((float)(leftOver / 1000)) * 1000;
+			scoreCharacters[3][Mathf.FloorToInt(leftOver / 1000)].Position = baseOffset - Vector2.right * spacing * (2.0f - (digitCount - 4) * 0.5f);
+			scoreCharacters[3][Mathf.FloorToInt(leftOver / 1000)].gObject.layer = scoreCharacters[3][Mathf.FloorToInt(leftOver / 1000)].gObject.transform.parent.gameObject.layer;
+			leftOver -= Mathf.FloorToInt(leftOver / 1000) * 1000;
 		}
 		
 		if(score >= 100) {
 			digitCount = Mathf.Max(digitCount, 3);
-			scoreCharacters[2][Mathf.FloorToInt((float)(leftOver / 100))].Position = baseOffset - Vector2.right * spacing * (1.5f - (digitCount - 3) * 0.5f);
-			scoreCharacters[2][Mathf.FloorToInt((float)(leftOver / 100))].gObject.layer = scoreCharacters[2][Mathf.FloorToInt((float)(leftOver / 100))].gObject.transform.parent.gameObject.layer;
-			leftOver -= Mathf.FloorToInt((float)(leftOver / 100)) * 100;
+			scoreCharacters[2][Mathf.FloorToInt(leftOver / 100)].Position = baseOffset - Vector2.right * spacing * (1.5f - (digitCount - 3) * 0.5f);
+			scoreCharacters[2][Mathf.FloorToInt(leftOver / 100)].gObject.layer = scoreCharacters[2][Mathf.FloorToInt(leftOver / 100)].gObject.transform.parent.gameObject.layer;
+			leftOver -= Mathf.FloorToInt(leftOver / 100) * 100;
 		}
 		
 		if(score >= 10) {
 			digitCount = Mathf.Max(digitCount, 2);
-			scoreCharacters[1][Mathf.FloorToInt((float)(leftOver / 10))].Position = baseOffset - Vector2.right * spacing * (1.0f - (digitCount - 2) * 0.5f);
-			scoreCharacters[1][Mathf.FloorToInt((float)(leftOver / 10))].gObject.layer = scoreCharacters[1][Mathf.FloorToInt((float)(leftOver / 10))].gObject.transform.parent.gameObject.layer;
-			leftOver -= Mathf.FloorToInt((float)(leftOver / 10)) * 10;
+			scoreCharacters[1][Mathf.FloorToInt(leftOver / 10)].Position = baseOffset - Vector2.right * spacing * (1.0f - (digitCount - 2) * 0.5f);
+			scoreCharacters[1][Mathf.FloorToInt(leftOver / 10)].gObject.layer = scoreCharacters[1][Mathf.FloorToInt(leftOver / 10)].gObject.transform.parent.gameObject.layer;
+			leftOver -= Mathf.FloorToInt(leftOver / 10) * 10;
 		}
 	
 		if(score >= 0) {
@@ -1997,9 +1997,9 @@ public sealed class VSInterface : InterfaceCollection
 		
 		// get the 2nd to the last digit
 		maxChars = Mathf.Max(maxChars, 2);
-		timerCharacters[1][Mathf.FloorToInt((float)(sec / 10))].Position = basePos + Vector2.right * spacing * 0.8f;
-		timerCharacters[1][Mathf.FloorToInt((float)(sec / 10))].gObject.layer = timerCharacters[1][Mathf.FloorToInt((float)(sec / 10))].gObject.transform.parent.gameObject.layer;
-		sec -= Mathf.FloorToInt((float)(sec / 10)) * 10;
+		timerCharacters[1][Mathf.FloorToInt(sec / 10)].Position = basePos + Vector2.right * spacing * 0.8f;
+		timerCharacters[1][Mathf.FloorToInt(sec / 10)].gObject.layer = timerCharacters[1][Mathf.FloorToInt(sec / 10)].gObject.transform.parent.gameObject.layer;
+		sec -= Mathf.FloorToInt(sec / 10) * 10;
 		
 		// get the last digit
 		maxChars = Mathf.Max(maxChars, 1);			
@@ -2019,38 +2019,38 @@ public sealed class VSInterface : InterfaceCollection
 		Vector2 baseOffset = new Vector2(17.0f, 0.0f) + C_SCORE_PANEL_CORNER_POSITION;
 		
 		if(score >= 100000) {
-			bestCharacters[5][Mathf.FloorToInt((float)(leftOver / 100000))].Position = baseOffset - Vector2.right * spacing * 3.0f;
-			bestCharacters[5][Mathf.FloorToInt((float)(leftOver / 100000))].gObject.layer = bestCharacters[5][Mathf.FloorToInt((float)(leftOver / 100000))].gObject.transform.parent.gameObject.layer;
-			leftOver -= Mathf.FloorToInt((float)(leftOver / 100000)) * 100000;
+			bestCharacters[5][Mathf.FloorToInt(leftOver / 100000)].Position = baseOffset - Vector2.right * spacing * 3.0f;
+			bestCharacters[5][Mathf.FloorToInt(leftOver / 100000)].gObject.layer = bestCharacters[5][Mathf.FloorToInt(leftOver / 100000)].gObject.transform.parent.gameObject.layer;
+			leftOver -= Mathf.FloorToInt(leftOver / 100000) * 100000;
 			digitCount = 6;
 		}
 		
 		if(score >= 10000) {
 			digitCount = Mathf.Max(digitCount, 5);
-			bestCharacters[4][Mathf.FloorToInt((float)(leftOver / 10000))].Position = baseOffset - Vector2.right * spacing * (maxOffset - (digitCount - 5) * 0.5f);
-			bestCharacters[4][Mathf.FloorToInt((float)(leftOver / 10000))].gObject.layer = bestCharacters[4][Mathf.FloorToInt((float)(leftOver / 10000))].gObject.transform.parent.gameObject.layer;
-			leftOver -= Mathf.FloorToInt((float)(leftOver / 10000)) * 10000;
+			bestCharacters[4][Mathf.FloorToInt(leftOver / 10000)].Position = baseOffset - Vector2.right * spacing * (maxOffset - (digitCount - 5) * 0.5f);
+			bestCharacters[4][Mathf.FloorToInt(leftOver / 10000)].gObject.layer = bestCharacters[4][Mathf.FloorToInt(leftOver / 10000)].gObject.transform.parent.gameObject.layer;
+			leftOver -= Mathf.FloorToInt(leftOver / 10000) * 10000;
 		}
 		
 		if(score >= 1000) {
 			digitCount = Mathf.Max(digitCount, 4);
-			bestCharacters[3][Mathf.FloorToInt((float)(leftOver / 1000))].Position = baseOffset - Vector2.right * spacing * (2.0f - (digitCount - 4) * 0.5f);
-			bestCharacters[3][Mathf.FloorToInt((float)(leftOver / 1000))].gObject.layer = bestCharacters[3][Mathf.FloorToInt((float)(leftOver / 1000))].gObject.transform.parent.gameObject.layer;
-			leftOver -= Mathf.FloorToInt((float)(leftOver / 1000)) * 1000;
+			bestCharacters[3][Mathf.FloorToInt(leftOver / 1000)].Position = baseOffset - Vector2.right * spacing * (2.0f - (digitCount - 4) * 0.5f);
+			bestCharacters[3][Mathf.FloorToInt(leftOver / 1000)].gObject.layer = bestCharacters[3][Mathf.FloorToInt(leftOver / 1000)].gObject.transform.parent.gameObject.layer;
+			leftOver -= Mathf.FloorToInt(leftOver / 1000) * 1000;
 		}
 		
 		if(score >= 100) {
 			digitCount = Mathf.Max(digitCount, 3);
-			bestCharacters[2][Mathf.FloorToInt((float)(leftOver / 100))].Position = baseOffset - Vector2.right * spacing * (1.5f - (digitCount - 3) * 0.5f);
-			bestCharacters[2][Mathf.FloorToInt((float)(leftOver / 100))].gObject.layer = bestCharacters[2][Mathf.FloorToInt((float)(leftOver / 100))].gObject.transform.parent.gameObject.layer;
-			leftOver -= Mathf.FloorToInt((float)(leftOver / 100)) * 100;
+			bestCharacters[2][Mathf.FloorToInt(leftOver / 100)].Position = baseOffset - Vector2.right * spacing * (1.5f - (digitCount - 3) * 0.5f);
+			bestCharacters[2][Mathf.FloorToInt(leftOver / 100)].gObject.layer = bestCharacters[2][Mathf.FloorToInt(leftOver / 100)].gObject.transform.parent.gameObject.layer;
+			leftOver -= Mathf.FloorToInt(leftOver / 100) * 100;
 		}
 		
 		if(score >= 10) {
 			digitCount = Mathf.Max(digitCount, 2);
-			bestCharacters[1][Mathf.FloorToInt((float)(leftOver / 10))].Position = baseOffset - Vector2.right * spacing * (1.0f - (digitCount - 2) * 0.5f);
-			bestCharacters[1][Mathf.FloorToInt((float)(leftOver / 10))].gObject.layer = bestCharacters[1][Mathf.FloorToInt((float)(leftOver / 10))].gObject.transform.parent.gameObject.layer;
-			leftOver -= Mathf.FloorToInt((float)(leftOver / 10)) * 10;
+			bestCharacters[1][Mathf.FloorToInt(leftOver / 10)].Position = baseOffset - Vector2.right * spacing * (1.0f - (digitCount - 2) * 0.5f);
+			bestCharacters[1][Mathf.FloorToInt(leftOver / 10)].gObject.layer = bestCharacters[1][Mathf.FloorToInt(leftOver / 10)].gObject.transform.parent.gameObject.layer;
+			leftOver -= Mathf.FloorToInt(leftOver / 10) * 10;
 		}
 	
 		if(score >= 0) {
@@ -2074,16 +2074,16 @@ public sealed class VSInterface : InterfaceCollection
 			
 		if(count >= 100) {
 			digitCount = Mathf.Max(digitCount, 3);
-			chainCharacters[2][Mathf.FloorToInt((float)(leftOver / 100))].Position = baseOffset - Vector2.right * spacing * (1.5f - (digitCount - 3) * 0.5f);
-			chainCharacters[2][Mathf.FloorToInt((float)(leftOver / 100))].gObject.layer = chainCharacters[2][Mathf.FloorToInt((float)(leftOver / 100))].gObject.transform.parent.gameObject.layer;
-			leftOver -= Mathf.FloorToInt((float)(leftOver / 100)) * 100;
+			chainCharacters[2][Mathf.FloorToInt(leftOver / 100)].Position = baseOffset - Vector2.right * spacing * (1.5f - (digitCount - 3) * 0.5f);
+			chainCharacters[2][Mathf.FloorToInt(leftOver / 100)].gObject.layer = chainCharacters[2][Mathf.FloorToInt(leftOver / 100)].gObject.transform.parent.gameObject.layer;
+			leftOver -= Mathf.FloorToInt(leftOver / 100) * 100;
 		}
 		
 		if(count >= 10) {
 			digitCount = Mathf.Max(digitCount, 2);
-			chainCharacters[1][Mathf.FloorToInt((float)(leftOver / 10))].Position = baseOffset - Vector2.right * spacing * (1.0f - (digitCount - 2) * 0.5f);
-			chainCharacters[1][Mathf.FloorToInt((float)(leftOver / 10))].gObject.layer = chainCharacters[1][Mathf.FloorToInt((float)(leftOver / 10))].gObject.transform.parent.gameObject.layer;
-			leftOver -= Mathf.FloorToInt((float)(leftOver / 10)) * 10;
+			chainCharacters[1][Mathf.FloorToInt(leftOver / 10)].Position = baseOffset - Vector2.right * spacing * (1.0f - (digitCount - 2) * 0.5f);
+			chainCharacters[1][Mathf.FloorToInt(leftOver / 10)].gObject.layer = chainCharacters[1][Mathf.FloorToInt(leftOver / 10)].gObject.transform.parent.gameObject.layer;
+			leftOver -= Mathf.FloorToInt(leftOver / 10) * 10;
 		}
 	
 		if(count >= 0) {
@@ -2104,16 +2104,16 @@ public sealed class VSInterface : InterfaceCollection
 			
 		if(count >= 100) {
 			digitCount = Mathf.Max(digitCount, 3);
-			chainCharacters[2][Mathf.FloorToInt((float)(leftOver / 100))].Position = baseOffset - Vector2.right * spacing * (1.5f - (digitCount - 3) * 0.5f);
-			chainCharacters[2][Mathf.FloorToInt((float)(leftOver / 100))].gObject.layer = chainCharacters[2][Mathf.FloorToInt((float)(leftOver / 100))].gObject.transform.parent.gameObject.layer;
-			leftOver -= Mathf.FloorToInt((float)(leftOver / 100)) * 100;
+			chainCharacters[2][Mathf.FloorToInt(leftOver / 100)].Position = baseOffset - Vector2.right * spacing * (1.5f - (digitCount - 3) * 0.5f);
+			chainCharacters[2][Mathf.FloorToInt(leftOver / 100)].gObject.layer = chainCharacters[2][Mathf.FloorToInt(leftOver / 100)].gObject.transform.parent.gameObject.layer;
+			leftOver -= Mathf.FloorToInt(leftOver / 100) * 100;
 		}
 		
 		if(count >= 10) {
 			digitCount = Mathf.Max(digitCount, 2);
-			chainCharacters[1][Mathf.FloorToInt((float)(leftOver / 10))].Position = baseOffset - Vector2.right * spacing * (1.0f - (digitCount - 2) * 0.5f);
-			chainCharacters[1][Mathf.FloorToInt((float)(leftOver / 10))].gObject.layer = chainCharacters[1][Mathf.FloorToInt((float)(leftOver / 10))].gObject.transform.parent.gameObject.layer;
-			leftOver -= Mathf.FloorToInt((float)(leftOver / 10)) * 10;
+			chainCharacters[1][Mathf.FloorToInt(leftOver / 10)].Position = baseOffset - Vector2.right * spacing * (1.0f - (digitCount - 2) * 0.5f);
+			chainCharacters[1][Mathf.FloorToInt(leftOver / 10)].gObject.layer = chainCharacters[1][Mathf.FloorToInt(leftOver / 10)].gObject.transform.parent.gameObject.layer;
+			leftOver -= Mathf.FloorToInt(leftOver / 10) * 10;
 		}
 	
 		if(count >= 0) {
