@@ -5,7 +5,7 @@ public class SpriteData : ISprite {
 	//**********************************************************************
 	#region Events
 
-	public event SpriteReleasedDeletate OnSpriteReleased;
+	public event SpriteReleasedDelegate OnSpriteReleased;
 
 	//**********************************************************************
 	public void Release()

@@ -3,4 +3,4 @@ using UnityEngine;
 /// <summary>
 /// Raised with the sprite being returned.
 /// </summary>
-public delegate void SpriteReleasedDeletate(SpriteData sprite);
+public delegate void SpriteReleasedDelegate(SpriteData sprite);
