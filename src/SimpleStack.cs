@@ -67,8 +67,8 @@ public sealed class SimpleStack
 	private void ExpandBuffer(int expandSize)
 	{
 		this.bufferSize += expandSize;
-		object[] array = this.itemBuffer;
+		object[] oldBuffer = this.itemBuffer;
 		this.itemBuffer = new object[this.bufferSize];
-		array.CopyTo(this.itemBuffer, 0);
+		oldBuffer.CopyTo(this.itemBuffer, 0);
 	}
 }
