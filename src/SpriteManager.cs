@@ -37,7 +37,7 @@ public class SpriteManager : MonoBehaviour {
     private Bounds meshBounds;
     private Vector3[] meshVertices;
     private Vector2[] meshUV;
-    private int[] meshIndecies;
+    private int[] meshIndices;
     private Color[] meshColor;
     private int spriteCount;
 
@@ -104,7 +104,7 @@ public class SpriteManager : MonoBehaviour {
         meshVertices = new Vector3[0];
         meshUV = new Vector2[0];
         meshColor = new Color[0];
-        meshIndecies = new int[0];
+        meshIndices = new int[0];
 
         // The material needs a _MainTex texture; its size turns pixel rectangles into 0..1 UVs.
         Texture t0 = SpriteMaterial.GetTexture("_MainTex");
@@ -123,9 +123,9 @@ public class SpriteManager : MonoBehaviour {
         int oldCount = spriteCount;
         int newCount = spriteCount + stride;
 
-        SpriteData[] old_spritees = sprites;
+        SpriteData[] old_sprites = sprites;
         sprites = new SpriteData[newCount];
-        old_spritees.CopyTo(sprites, 0);
+        old_sprites.CopyTo(sprites, 0);
 
         Vector3[] old_meshVert = meshVertices;
         meshVertices = new Vector3[newCount * 4];
@@ -139,9 +139,9 @@ public class SpriteManager : MonoBehaviour {
         meshColor = new Color[newCount * 4];
         old_meshColor.CopyTo(meshColor, 0);
 
-        int[] old_meshIndecies = meshIndecies;
-        meshIndecies = new int[newCount * 6];
-        old_meshIndecies.CopyTo(meshIndecies, 0);
+        int[] old_meshIndices = meshIndices;
+        meshIndices = new int[newCount * 6];
+        old_meshIndices.CopyTo(meshIndices, 0);
 
         for(int i = 0; i < newCount; ++i) {
             
@@ -169,13 +169,13 @@ public class SpriteManager : MonoBehaviour {
                 // The initial draw order is the pool index, so sprites created later sit at a
                 // higher z.
                 s.Order = i;
-                meshIndecies[ind] = v;
-                meshIndecies[ind + 1] = v + 1;
-                meshIndecies[ind + 2] = v + 2;
+                meshIndices[ind] = v;
+                meshIndices[ind + 1] = v + 1;
+                meshIndices[ind + 2] = v + 2;
 
-                meshIndecies[ind + 3] = v;
-                meshIndecies[ind + 4] = v + 2;
-                meshIndecies[ind + 5] = v + 3;
+                meshIndices[ind + 3] = v;
+                meshIndices[ind + 4] = v + 2;
+                meshIndices[ind + 5] = v + 3;
 
                 sprites[i] = s;
                 freeSprites.Push(s);
