@@ -107,9 +107,9 @@ public class SpriteManager : MonoBehaviour {
         meshIndices = new int[0];
 
         // The material needs a _MainTex texture; its size turns pixel rectangles into 0..1 UVs.
-        Texture t0 = SpriteMaterial.GetTexture("_MainTex");
+        Texture mainTexture = SpriteMaterial.GetTexture("_MainTex");
 
-        UVScale = new Vector2(1.0f / t0.width, 1.0f / t0.height);
+        UVScale = new Vector2(1.0f / mainTexture.width, 1.0f / mainTexture.height);
 
         ExpandSpritePool();
     }
@@ -156,15 +156,15 @@ public class SpriteManager : MonoBehaviour {
                 // point into its own four-vertex mesh.
                 SpriteData s = new SpriteData(0, 1, 2, 3, meshVertices, meshUV, meshColor, this);
                 
-                GameObject gameObject1 = new GameObject();
-                gameObject1.layer = this.gameObject.layer;
-                s.gObject = gameObject1;
+                GameObject spriteObject = new GameObject();
+                spriteObject.layer = this.gameObject.layer;
+                s.gObject = spriteObject;
 
-                gameObject1.AddComponent<MeshFilter>();
-                MeshRenderer meshRenderer1 = gameObject1.AddComponent<MeshRenderer>();
-                meshRenderer1.material = SpriteMaterial;
+                spriteObject.AddComponent<MeshFilter>();
+                MeshRenderer spriteRenderer = spriteObject.AddComponent<MeshRenderer>();
+                spriteRenderer.material = SpriteMaterial;
                 
-                gameObject1.transform.parent = this.transform;
+                spriteObject.transform.parent = this.transform;
 
                 // The initial draw order is the pool index, so sprites created later sit at a
                 // higher z.
