@@ -186,9 +186,9 @@ public class SpriteData : ISprite {
         get { return m_base_size; }
     }
 
-    public void SetBaseSize(Vector2 s)
+    public void SetBaseSize(Vector2 size)
     {
-        m_base_size = s;
+        m_base_size = size;
         m_scaled_size.x = m_base_size.x * m_scale.x;
         m_scaled_size.y = m_base_size.y * m_scale.y;
         if (m_visible) 
@@ -202,9 +202,9 @@ public class SpriteData : ISprite {
     /// Unlike the other setters this flags no update; callers such as Play rely on the following
     /// SetBaseSize to do so.
     /// </summary>
-    public void SetBaseOrigin(Vector2 s)
+    public void SetBaseOrigin(Vector2 origin)
     {
-        m_base_origin = s;
+        m_base_origin = origin;
         m_scaled_origin.x = m_scale.x * m_base_origin.x;
         m_scaled_origin.y = m_scale.y * m_base_origin.y;
     }
