@@ -279,7 +279,7 @@ internal class Audio2D : MonoBehaviour
 	
 	private static IEnumerator FadeStopRoutine(AudioSource source, float duration)
 	{
-		float realTimeStarted = Time.realtimeSinceStartup;
+		float lastStepTime = Time.realtimeSinceStartup;
 		
 		// The variable now holds a rate in volume per second, e.g. volume 1 over 0.2 s gives 5 per
 		// second.
@@ -291,8 +291,8 @@ internal class Audio2D : MonoBehaviour
 			if(!source.isPlaying)
 				break;
 			// Each step takes off the time since the previous step at the fade's rate.
-			source.volume = Mathf.Max(0, source.volume - (Time.realtimeSinceStartup - realTimeStarted) * duration);
-			realTimeStarted = Time.realtimeSinceStartup;
+			source.volume = Mathf.Max(0, source.volume - (Time.realtimeSinceStartup - lastStepTime) * duration);
+			lastStepTime = Time.realtimeSinceStartup;
 			yield return 0;
 		}
 		
@@ -320,7 +320,7 @@ internal class Audio2D : MonoBehaviour
 	
 	private static IEnumerator FadePauseRoutine(AudioSource source, float duration)
 	{
-		float realTimeStarted = Time.realtimeSinceStartup;
+		float lastStepTime = Time.realtimeSinceStartup;
 		
 		duration = source.volume / duration;
 		
@@ -328,8 +328,8 @@ internal class Audio2D : MonoBehaviour
 		{
 			if(!source.isPlaying)
 				break;
-			source.volume = Mathf.Max(0, source.volume - (Time.realtimeSinceStartup - realTimeStarted) * duration);
-			realTimeStarted = Time.realtimeSinceStartup;
+			source.volume = Mathf.Max(0, source.volume - (Time.realtimeSinceStartup - lastStepTime) * duration);
+			lastStepTime = Time.realtimeSinceStartup;
 			yield return 0;
 		}
 		
@@ -358,7 +358,7 @@ internal class Audio2D : MonoBehaviour
 	
 	private static IEnumerator FadeResumeRoutine(AudioSource source, float duration, float desiredVolume)
 	{
-		float realTimeStarted = Time.realtimeSinceStartup;
+		float lastStepTime = Time.realtimeSinceStartup;
 		
 		// The rate is computed from the target volume, not the current one, and playback starts
 		// before the first increase.
@@ -370,8 +370,8 @@ internal class Audio2D : MonoBehaviour
 		{
 			if(!source.isPlaying)
 				break;
-			source.volume = Mathf.Min(desiredVolume, source.volume + (Time.realtimeSinceStartup - realTimeStarted) * duration);
-			realTimeStarted = Time.realtimeSinceStartup;
+			source.volume = Mathf.Min(desiredVolume, source.volume + (Time.realtimeSinceStartup - lastStepTime) * duration);
+			lastStepTime = Time.realtimeSinceStartup;
 			yield return 0;
 		}
 	}
