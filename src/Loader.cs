@@ -56,8 +56,8 @@ public class Loader : MonoBehaviour
 		if (this.SplashTexture != null)
 		{
 			// Centres the splash at its native pixel size, without scaling it to the screen.
-			Vector2 vector = ScreenHelper.ScreenDimensions * 0.5f;
-			Rect position = new Rect(vector.x - (float)this.SplashTexture.width * 0.5f, vector.y - (float)this.SplashTexture.height * 0.5f, (float)this.SplashTexture.width, (float)this.SplashTexture.height);
+			Vector2 screenCenter = ScreenHelper.ScreenDimensions * 0.5f;
+			Rect position = new Rect(screenCenter.x - (float)this.SplashTexture.width * 0.5f, screenCenter.y - (float)this.SplashTexture.height * 0.5f, (float)this.SplashTexture.width, (float)this.SplashTexture.height);
 			GUI.DrawTexture(position, this.SplashTexture);
 		}
 	}
