@@ -57,7 +57,7 @@ public class Loader : MonoBehaviour
 		{
 			// Centres the splash at its native pixel size, without scaling it to the screen.
 			Vector2 screenCenter = ScreenHelper.ScreenDimensions * 0.5f;
-			Rect position = new Rect(screenCenter.x - (float)this.SplashTexture.width * 0.5f, screenCenter.y - (float)this.SplashTexture.height * 0.5f, (float)this.SplashTexture.width, (float)this.SplashTexture.height);
+			Rect position = new Rect(screenCenter.x - this.SplashTexture.width * 0.5f, screenCenter.y - this.SplashTexture.height * 0.5f, this.SplashTexture.width, this.SplashTexture.height);
 			GUI.DrawTexture(position, this.SplashTexture);
 		}
 	}
