@@ -47,36 +47,36 @@ public static class MathHelper
 
 	public static float TurnToFace(Vector2 position, Vector2 faceThis, float currentAngle, float speed)
 	{
-		float num = faceThis.x - position.x;
-		float num2 = faceThis.y - position.y;
-		float num3 = Mathf.Atan2(num2, num);
-		return MathHelper.TurnToFace(currentAngle, num3, speed);
+		float deltaX = faceThis.x - position.x;
+		float deltaY = faceThis.y - position.y;
+		float desiredAngle = Mathf.Atan2(deltaY, deltaX);
+		return MathHelper.TurnToFace(currentAngle, desiredAngle, speed);
 	}
 
 	public static float TurnToFace(float currentAngle, float desiredAngle, float speed)
 	{
 		// Wrapping first makes the turn take the shorter way; from 3.0 to -3.0 the difference
 		// wraps to about 0.28, not -6.0.
-		float num = MathHelper.WrapAnglePi(desiredAngle - currentAngle);
+		float difference = MathHelper.WrapAnglePi(desiredAngle - currentAngle);
 		// Limits one step to speed radians either way.
-		num = Mathf.Clamp(num, -speed, speed);
-		return MathHelper.WrapAnglePi(currentAngle + num);
+		difference = Mathf.Clamp(difference, -speed, speed);
+		return MathHelper.WrapAnglePi(currentAngle + difference);
 	}
 
 	public static float TurnToFaceLerp(float currentAngle, float desiredAngle, float lerp)
 	{
-		float num = MathHelper.WrapAnglePi(desiredAngle - currentAngle);
-		return MathHelper.WrapAnglePi(currentAngle + num * lerp);
+		float difference = MathHelper.WrapAnglePi(desiredAngle - currentAngle);
+		return MathHelper.WrapAnglePi(currentAngle + difference * lerp);
 	}
 
 	public static void RotateVector(ref Vector2 vector, float radians)
 	{
-		float num = Mathf.Sin(radians);
-		float num2 = Mathf.Cos(radians);
-		float num3 = num2 * vector.x - num * vector.y;
-		float num4 = num * vector.x + num2 * vector.y;
-		vector.x = num3;
-		vector.y = num4;
+		float sin = Mathf.Sin(radians);
+		float cos = Mathf.Cos(radians);
+		float newX = cos * vector.x - sin * vector.y;
+		float newY = sin * vector.x + cos * vector.y;
+		vector.x = newX;
+		vector.y = newY;
 	}
 
 	public static float WrapAnglePi(float radians)
@@ -96,23 +96,23 @@ public static class MathHelper
 
 	public static float DistanceBetweenPointAndLineSegment(Vector2 point, Vector2 lineEndPoint1, Vector2 lineEndPoint2)
 	{
-		Vector2 rhs = lineEndPoint2 - lineEndPoint1;
-		Vector2 lhs = point - lineEndPoint1;
+		Vector2 segment = lineEndPoint2 - lineEndPoint1;
+		Vector2 toPoint = point - lineEndPoint1;
 		// A projection at or before the first end point means that end point is nearest.
-		float num = Vector2.Dot(lhs, rhs);
-		if (num <= 0f)
+		float projection = Vector2.Dot(toPoint, segment);
+		if (projection <= 0f)
 		{
 			return Vector2.Distance(point, lineEndPoint1);
 		}
-		float num2 = Vector2.Dot(rhs, rhs);
+		float segmentLengthSquared = Vector2.Dot(segment, segment);
 		// A projection at or past the segment length squared means the second end point is
 		// nearest; a zero-length segment is handled by the first check.
-		if (num2 <= num)
+		if (segmentLengthSquared <= projection)
 		{
 			return Vector2.Distance(point, lineEndPoint2);
 		}
-		float d = num / num2;
-		Vector2 b = lineEndPoint1 + rhs * d;
-		return Vector2.Distance(point, b);
+		float fraction = projection / segmentLengthSquared;
+		Vector2 closestPoint = lineEndPoint1 + segment * fraction;
+		return Vector2.Distance(point, closestPoint);
 	}
 }
