@@ -83,7 +83,7 @@ public static class MathHelper
 	{
 		// Loops rather than using modulo, so very large angles take many iterations; the result
 		// lies in [-Pi, Pi].
-		while (radians < -3.14159274f)
+		while (radians < -MathHelper.Pi)
 		{
 			radians += MathHelper.TwoPi;
 		}
