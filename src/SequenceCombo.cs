@@ -68,16 +68,16 @@ public class SequenceCombo
 		}
 		else
 		{
-			bool flag = false;
+			bool isListedType = false;
 			for (int i = 0; i < this.Types.Length; i++)
 			{
 				if (typeID == this.Types[i])
 				{
-					flag = true;
+					isListedType = true;
 					break;
 				}
 			}
-			if (flag)
+			if (isListedType)
 			{
 				// In unordered mode any listed type counts, repeats included, so slicing the same
 				// type Types.Length times completes it.
