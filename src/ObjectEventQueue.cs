@@ -24,12 +24,12 @@ public class ObjectEventQueue
 	{
 		// Offset 0 is the latest event; a negative index wraps from the end. Offsets beyond the
 		// recorded count read stale or zeroed slots.
-		int num = this.lastUsedIndex - offset;
-		while (num < 0)
+		int index = this.lastUsedIndex - offset;
+		while (index < 0)
 		{
-			num += this.maxItems;
+			index += this.maxItems;
 		}
-		return this.events[num];
+		return this.events[index];
 	}
 
 	public void RecordEvent(int id)
