@@ -62,58 +62,58 @@ public sealed class SliceableObject : MonoBehaviour
 			objects[i].UpdatePhysics(frameGravity, dt);
 		}
 		
-		Vector2 average = Vector2.zero;
+		Vector2 direction = Vector2.zero;
 		
 		for (int i = 0; i < objects.Length; i ++)
 		{
-			var type = objects[i];
-			if (type.Class == SliceableObjectClass.Hazard)
+			var hazard = objects[i];
+			if (hazard.Class == SliceableObjectClass.Hazard)
 			{
-				if (type.gameObjectRef.layer == Constants.CullingLayer)
+				if (hazard.gameObjectRef.layer == Constants.CullingLayer)
 					continue;
-				if (type.CollisionSpheres.Length == 0)
+				if (hazard.CollisionSpheres.Length == 0)
 					continue;
 				
 				searchResults.Clear();
-				objectGraph.Search(searchResults, type.bounds);
+				objectGraph.Search(searchResults, hazard.bounds);
 				for (int m = 0; m < searchResults.Count; m++)
 				{
-					var e = searchResults[m];	
-					if (e == type)
+					var other = searchResults[m];	
+					if (other == hazard)
 						continue;
 
-					if (e.Class == SliceableObjectClass.Hazard)
+					if (other.Class == SliceableObjectClass.Hazard)
 						continue;
 
 					bool collided = false;
-					if (e.gameObjectRef.layer == Constants.CullingLayer)
+					if (other.gameObjectRef.layer == Constants.CullingLayer)
 						continue;
 					
 					
-					for (int h = 0; h < e.CollisionSpheres.Length; h++)
+					for (int h = 0; h < other.CollisionSpheres.Length; h++)
 					{
-						for (int j = 0; j < type.CollisionSpheres.Length; j++)
+						for (int j = 0; j < hazard.CollisionSpheres.Length; j++)
 						{
-							var a = type.CollisionSpheres[j];
-							var b = e.CollisionSpheres[h];
-							if (a.Collide(b, out average))
+							var a = hazard.CollisionSpheres[j];
+							var b = other.CollisionSpheres[h];
+							if (a.Collide(b, out direction))
 							{
 								// If the other object is at rest its magnitude is zero and the
 								// normalised vector becomes NaN; the push below then depends on
 								// the dot test.
-								float mag = e.velocity.magnitude;
+								float mag = other.velocity.magnitude;
 								
-								Vector2 eVelNorm = (Vector2)e.velocity / mag;
+								Vector2 otherHeading = (Vector2)other.velocity / mag;
 								// The dot is of raw velocities, not unit vectors, so the 0.5
 								// threshold is passed by almost any two objects moving the same
 								// general way.
-								float dot = Vector2.Dot((Vector2)e.velocity, (Vector2)type.velocity);
+								float dot = Vector2.Dot((Vector2)other.velocity, (Vector2)hazard.velocity);
 								if (dot > 0.5)
 								{
 									// Adds a velocity of 4.5 at right angles to the other object's
 									// heading, e.g. heading (1, 0) pushes the hazard by (0, -4.5).
-									type.velocity.x += eVelNorm.y * 4.5F;
-									type.velocity.y += -eVelNorm.x * 4.5F;
+									hazard.velocity.x += otherHeading.y * 4.5F;
+									hazard.velocity.y += -otherHeading.x * 4.5F;
 								}
 								collided = true;
 								// One contact per pair is enough; both loops stop so a pair is
