@@ -164,17 +164,17 @@ public sealed class SliceableObject : MonoBehaviour
 		objectGraph.Search(searchResults, searchBounds);
 		for (int i = 0; i < searchResults.Count; i ++)
 		{
-			var type = searchResults[i];
-			if (type.gameObjectRef.layer == Constants.CullingLayer)
+			var target = searchResults[i];
+			if (target.gameObjectRef.layer == Constants.CullingLayer)
 				continue;
 
 			// Objects with no chunks have nothing to split into and cannot be sliced.
-			if (type.totalSliceCount == 0)
+			if (target.totalSliceCount == 0)
 				continue;
 			
-			for (int j = 0; j < type.CollisionSpheres.Length; j++)
+			for (int j = 0; j < target.CollisionSpheres.Length; j++)
 			{
-				var a = type.CollisionSpheres[j];
+				var a = target.CollisionSpheres[j];
 				var p = Vector2.zero;
 				
 				p.x = a.WorldPosition.x;
@@ -184,9 +184,9 @@ public sealed class SliceableObject : MonoBehaviour
 				
 				if (dist_to_line <= a.Radius)
 				{
-					Quaternion q = type.rotation;
-					Quaternion f = Quaternion.FromToRotation(type.SliceDirection, swipeDirection);
-					Quaternion r = Quaternion.FromToRotation(type.SliceDirection, -swipeDirection);
+					Quaternion q = target.rotation;
+					Quaternion f = Quaternion.FromToRotation(target.SliceDirection, swipeDirection);
+					Quaternion r = Quaternion.FromToRotation(target.SliceDirection, -swipeDirection);
 					
 					// Picks whichever of the two alignments with the swipe line is nearer the
 					// current rotation, so the object turns the least.
@@ -195,19 +195,19 @@ public sealed class SliceableObject : MonoBehaviour
 					
 					if (fDist < rDist)
 					{
-						type.transformRef.rotation = type.rotation = f;
+						target.transformRef.rotation = target.rotation = f;
 					}
 					else
 					{
-						type.transformRef.rotation = type.rotation = r;
+						target.transformRef.rotation = target.rotation = r;
 					}
 					
 					Vector3 pos = Vector3.zero;
 					Vector3 vel = Vector3.zero;
 					
-					for (int m = 0; m < type.chunks.Length; m++)
+					for (int m = 0; m < target.chunks.Length; m++)
 					{
-						var chunk = type.chunks[m];
+						var chunk = target.chunks[m];
 						
 						vel.x = Random.Range(chunk.MinAngularVelocity.x, chunk.MaxAngularVelocity.x);
 						vel.y = Random.Range(chunk.MinAngularVelocity.y, chunk.MaxAngularVelocity.y);
@@ -215,13 +215,13 @@ public sealed class SliceableObject : MonoBehaviour
 						
 						// Each chunk starts at its own prefab position turned by the parent's new
 						// rotation, so the pieces come apart along the cut.
-						pos = type.rotation * chunk.spawnPositionOffset + type.position;
-						Vector3 linearVelocity = type.rotation * chunk.SliceEjectDirection * (Random.Range(chunk.MinLinearVelocity, chunk.MaxLinearVelocity) * EjectVelocityScale);
-						chunk.Spawn(pos, type.rotation, linearVelocity, vel);
+						pos = target.rotation * chunk.spawnPositionOffset + target.position;
+						Vector3 linearVelocity = target.rotation * chunk.SliceEjectDirection * (Random.Range(chunk.MinLinearVelocity, chunk.MaxLinearVelocity) * EjectVelocityScale);
+						chunk.Spawn(pos, target.rotation, linearVelocity, vel);
 					}
 					
-					type.OnObjectSliced(type);
-					type.Remove();
+					target.OnObjectSliced(target);
+					target.Remove();
 					// Only the first sphere that touches the swipe counts; the object is already
 					// removed.
 					break;
