@@ -149,16 +149,16 @@ public sealed class SliceableObject : MonoBehaviour
 		swipeDirection.y = end.y - start.y;
 		swipeDirection.Normalize();
 		
-		Vector2 dist = Vector2.zero;
-		dist.x = (mx.x - mn.x) * 0.5F;
-		dist.y = (mx.y - mn.y) * 0.5F;
+		Vector2 halfSize = Vector2.zero;
+		halfSize.x = (mx.x - mn.x) * 0.5F;
+		halfSize.y = (mx.y - mn.y) * 0.5F;
 		Vector2 mid = mn;
-		mid.x += dist.x;
-		mid.y += dist.y;
+		mid.x += halfSize.x;
+		mid.y += halfSize.y;
 		
 		// The search box is the swipe's bounding box given as centre and half size, e.g. (0,0) to
 		// (10,4) gives centre (5,2), half size (5,2).
-		searchBounds.Update(mid, dist);
+		searchBounds.Update(mid, halfSize);
 		
 		searchResults.Clear();
 		objectGraph.Search(searchResults, searchBounds);
