@@ -392,26 +392,26 @@ public sealed class SliceableObject : MonoBehaviour
 		if (!isActive)
 			return false;
 		
-		bool b = false;
+		bool active = false;
 		if (gameObjectRef.layer == Constants.VeggieLayer)
 		{
-			b = true;
+			active = true;
 		}
 		else
 		{
 			for (int i = 0; i < chunks.Length; i ++)
 			{
 				if (chunks[i].UpdateActivity())
-					b = true;
+					active = true;
 			}
 		}
 		
-		if (!b && OnFullyRetired != null)
+		if (!active && OnFullyRetired != null)
 		{
 			OnFullyRetired(this);
 		}
 		
-		return isActive = b;
+		return isActive = active;
 	}
 	
 	public bool IsWhole { get { return parentChunk == null && currentSliceCount == 0; } }
