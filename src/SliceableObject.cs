@@ -445,9 +445,9 @@ public sealed class SliceableObject : MonoBehaviour
 		spawnPositionOffset = transformRef.position;
 		
 		rootChunk = this;
-		var rgb2D = rigidbody;
-		if (rgb2D != null)
-			Destroy(rgb2D);
+		var body = rigidbody;
+		if (body != null)
+			Destroy(body);
 	}
 	
 	public void Initialize()
