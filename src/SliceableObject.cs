@@ -655,15 +655,15 @@ public sealed class SliceableObject : MonoBehaviour
 				if (subDiv-- > 0)
 				{
 					isLeaf = false;
-					var subDiv2 = Vector2.zero;
-					subDiv2.x = size.x * 0.5F;
-					subDiv2.y = size.y * 0.5F;
+					var halfSize = Vector2.zero;
+					halfSize.x = size.x * 0.5F;
+					halfSize.y = size.y * 0.5F;
 					
 					children = new SliceableObjectNode[4];
-					children[0] = new SliceableObjectNode(new Vector2(center.x - subDiv2.x, center.y - subDiv2.y), subDiv2, subDiv, this);
-					children[1] = new SliceableObjectNode(new Vector2(center.x + subDiv2.x, center.y - subDiv2.y), subDiv2, subDiv, this);
-					children[2] = new SliceableObjectNode(new Vector2(center.x + subDiv2.x, center.y + subDiv2.y), subDiv2, subDiv, this);
-					children[3] = new SliceableObjectNode(new Vector2(center.x - subDiv2.x, center.y + subDiv2.y), subDiv2, subDiv, this);
+					children[0] = new SliceableObjectNode(new Vector2(center.x - halfSize.x, center.y - halfSize.y), halfSize, subDiv, this);
+					children[1] = new SliceableObjectNode(new Vector2(center.x + halfSize.x, center.y - halfSize.y), halfSize, subDiv, this);
+					children[2] = new SliceableObjectNode(new Vector2(center.x + halfSize.x, center.y + halfSize.y), halfSize, subDiv, this);
+					children[3] = new SliceableObjectNode(new Vector2(center.x - halfSize.x, center.y + halfSize.y), halfSize, subDiv, this);
 					
 				}
 				else
