@@ -370,7 +370,7 @@ public static class PersistantStats
 		// all resends both scores; otherwise only changed values are sent and the flags cleared.
 		if (all || PersistantStats.largestDiceChainDirty)
 		{
-			// The numbers are leaderboard ids passed as strings.
+			// Leaderboard ids are passed as strings.
 			Game.ReportScore(PersistantStats.largestDiceChain, Constants.LeaderboardLongestDiceChain.ToString());
 			PersistantStats.largestDiceChainDirty = false;
 		}

@@ -75,7 +75,7 @@ public class StringInfo : ISprite
                 value = string.Empty;
             }
             // Re-parsing releases and recreates every sprite, so an unchanged text is skipped.
-            if (!(value == m_unwrapped_text))
+            if (value != m_unwrapped_text)
             {
                 m_text = m_unwrapped_text = value;
                 ParseText();
@@ -308,7 +308,7 @@ public class StringInfo : ISprite
     public void SetScale(float s)
     {
         // Uniform scale; assigning through Scale pushes it to every glyph.
-        scale.x = (scale.y = s);
+        scale.x = scale.y = s;
         Scale = scale;
     }
 
