@@ -265,9 +265,9 @@ public sealed class SliceableObject : MonoBehaviour
 	
 					position.x += velocity.x * dt;
 					position.y += velocity.y * dt;
-					// Angular velocity is in radians per second; 57.29578 turns it into the
+					// Angular velocity is in radians per second; Rad2Deg turns it into the
 					// degrees that Euler expects.
-					transform.rotation = rotation = Quaternion.Euler(angularVelocity * (dt * 57.29578F)) * rotation;
+					transform.rotation = rotation = Quaternion.Euler(angularVelocity * (dt * Mathf.Rad2Deg)) * rotation;
 					transform.position = position;
 		
 					if (totalSliceCount > 0 || RegisterInertChunks)

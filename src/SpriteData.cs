@@ -214,9 +214,9 @@ public class SpriteData : ISprite {
         get { return m_rotation; }
         set {
             m_rotation = value;
-            // Rotation is in radians; 57.29578 converts to the degrees that Quaternion.Euler
+            // Rotation is in radians; Rad2Deg converts to the degrees that Quaternion.Euler
             // expects.
-            gObject.transform.rotation = Quaternion.Euler(0, 0, 57.29578f * m_rotation);
+            gObject.transform.rotation = Quaternion.Euler(0, 0, Mathf.Rad2Deg * m_rotation);
         }
     }
 
@@ -226,9 +226,9 @@ public class SpriteData : ISprite {
     public void Rotate(float change)
     {
         m_rotation += change;
-        while (m_rotation >= 6.2831855f) m_rotation -= 6.2831855f;
-        while (m_rotation < 0) m_rotation += 6.2831855f; 
-        gObject.transform.rotation = Quaternion.Euler(0, 0, 57.29578f * m_rotation);
+        while (m_rotation >= MathHelper.TwoPi) m_rotation -= MathHelper.TwoPi;
+        while (m_rotation < 0) m_rotation += MathHelper.TwoPi; 
+        gObject.transform.rotation = Quaternion.Euler(0, 0, Mathf.Rad2Deg * m_rotation);
     }
 
     public Vector3 TopLeft {
@@ -578,7 +578,7 @@ public class SpriteData : ISprite {
         mesh.Optimize();
 
         gObject.GetComponent<MeshFilter>().mesh = mesh;
-        gObject.transform.rotation = Quaternion.Euler(0, 0, 57.29578f * m_rotation);
+        gObject.transform.rotation = Quaternion.Euler(0, 0, Mathf.Rad2Deg * m_rotation);
 		if(parent.transform.FindChild("Camera") != null)
 		{
 			Vector3 cameraPoint = parent.transform.FindChild("Camera").camera.ScreenToWorldPoint(Vector2.up * parent.transform.FindChild("Camera").camera.pixelHeight + (Vector2.right * position.x + Vector2.up * (position.y * -1)));
